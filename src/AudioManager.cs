@@ -225,7 +225,7 @@ public class AudioManager : MonoBehaviour
         }
     }
 
-    public void PlaySound(SoundType sound, float volumeMod, float pitchMod)
+    public void PlaySound(SoundType sound, float volumeMod, float pitchMod = 1)
     {
         int ind = (int)sound;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine;
 using CielaSpike;
-using UnityEngine.Rendering;
 using PathologicalGames;
 using Random = UnityEngine.Random;
 

@@ -65,7 +65,7 @@ public class ColorConstructor : ScriptableObject
     public float randomEmissionOffset = 0.1f;
     public float randomColorStepOffset = 1f;
 
-    public IEnumerator GenerateProfile(Action<ColorProfile> result, PerlinProfile noise, bool useGradient = false)
+    public IEnumerator GenerateProfile(Action<ColorProfile> result = null, PerlinProfile noise = null, bool useGradient = false)
     {
         ColorProfile colors = new ColorProfile();
         

@@ -229,7 +229,7 @@ public class MultiCurve
     public AnimationCurve[] curves;
     public PerlinProfile curveDistribution;
 
-    public MultiCurve(AnimationCurve[] curves, PerlinProfile perlin)
+    public MultiCurve(AnimationCurve[] curves, PerlinProfile perlin = null)
     {
         this.curves = curves;
         this.curveDistribution = perlin;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using TMPro;
 using Febucci.UI;
-using Febucci.UI.Core;
 
 // This large script is responsible for handling all of the dialogue.
 // That involves showing how the text displays, progressing to the following text, having responses to dialogue, executing special commands through text, and having characters show emotions.
@@ -343,7 +342,7 @@ public class DialogueManager : MonoBehaviour
     }
 
     public void ContinueConversation() {
-        if (currentDialogue.type == DialogueType.premade) {
+        if (currentDialogue.type == DialogueType.text) {
             if (typing) {
                 SkipTyping();
             } else {
@@ -435,7 +434,7 @@ public class DialogueManager : MonoBehaviour
                 target2 = 0;
             }
 
-            if (d.secondAiEmote != AIEmote.defaultEmote) {
+            if (d.secondAiEmote != EmotionState.none) {
                 // The animation index is the emote's enum value minus one.
                 secondaryAiController.PlayAnimation((int)d.secondAiEmote -1, instant);
             }
@@ -443,7 +442,7 @@ public class DialogueManager : MonoBehaviour
             textMesh.color = color2;
         }
 
-        if (d.aiEmote != AIEmote.defaultEmote) {
+        if (d.aiEmote != EmotionState.none) {
             aiController.PlayAnimation((int)d.aiEmote -1, instant);
         }
 

@@ -115,7 +115,9 @@ public enum GenerationMode
 {
     culled,
     loadFast,
-    loadSlow
+    loadSlow,
+    above,
+    below
 }
 
 /// <summary>

@@ -1,7 +1,5 @@
 using System;
-using Cinemachine.Utility;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 [Serializable]
 public class PerlinFloat
