@@ -149,13 +149,18 @@ public class Chunk : MonoBehaviour
     [ContextMenu("Generate from Constructor")]
     public void GenerateFromConstructor()
     {
+        StartCoroutine(GenerateFromConstructorIEnum());
+    }
+
+    private IEnumerator GenerateFromConstructorIEnum()
+    {
         PerlinProfile outProfile = null;
-        perlinConstructor.GenerateProfile(0, value => { outProfile = value; }, 1f);
+        yield return perlinConstructor.GenerateProfile(0, value => { outProfile = value; }, 1f);
 
         noise = outProfile;
 
         ColorProfile outColProfile = null;
-        colorConstructor.GenerateProfile(value => { outColProfile = value; }, outProfile, false);
+        yield return colorConstructor.GenerateProfile(value => { outColProfile = value; }, outProfile, false);
 
         color = outColProfile;
 
@@ -375,7 +380,7 @@ public class Chunk : MonoBehaviour
                         if (range.x > 100000)
                         {
                             NoiseManager.instance.perfectVariationProfiles[b].sampleRange = NoiseManager.instance.perfectVariationProfiles[b].GetSampledRange(20);
-                            range = NoiseManager.instance.perfectVariationProfiles[b].range;
+                            range = NoiseManager.instance.perfectVariationProfiles[b].sampleRange;
                         }
 
                         // Remaps noise to -0.3 to 1, so part of each region has no influence on
@@ -399,7 +404,7 @@ public class Chunk : MonoBehaviour
                             if(subRange.x > 100000)
                             {
                                 NoiseManager.instance.perfectProfiles[b].sampleRange = NoiseManager.instance.perfectProfiles[b].GetSampledRange(20);
-                                subRange = NoiseManager.instance.perfectProfiles[b].range;
+                                subRange = NoiseManager.instance.perfectProfiles[b].sampleRange;
                             }
 
                             Color subCol = NoiseManager.instance.perfectColors[b].SampleColor(point.x, point.z, Utils.Remap(ya, subRange.x, subRange.y, 0, 1), yb, NoiseManager.instance.perfectProfiles[b]);
@@ -448,7 +453,7 @@ public class Chunk : MonoBehaviour
                     if (range.x > 100000)
                     {
                         per.sampleRange = per.GetSampledRange(20);
-                        range = per.range;
+                        range = per.sampleRange;
                     }
 
                     Color colR = col.SampleColor(point.x, point.z, Utils.Remap(value, range.x, range.y, 0, 1), octaveArray, per);

@@ -177,10 +177,9 @@ public class ColorConstructor : ScriptableObject
                 Vector3 testPos = new Vector3(UnityEngine.Random.Range(-100f, 100f), 0, UnityEngine.Random.Range(-100f, 100f));
                 testPos.y = NoiseManager.instance.noise.SampleFloat(testPos.x, testPos.z);
                 Color c = colors.SampleColor(testPos.x, testPos.z, testPos.y, null, null);
-                // (1 - j) and 10 are both ints, so the blend weight is integer division: 1 for j =
-                // 0, 0 for j = 1..9, and negative (-1/10 truncates to 0) afterwards. The ground
-                // colour therefore ends as the first sampled terrain colour.
-                groundColor = Color.Lerp(groundColor, c, (1 - j)/10);
+                // Sample j gets weight 1 / (j + 1), a running mean, so the ground colour ends as
+                // the average of the ten sampled terrain colours.
+                groundColor = Color.Lerp(groundColor, c, 1f / (j + 1));
             }
         }
 
@@ -386,12 +385,11 @@ public class ColorFeature
         }
         
         int octaveCount = octaveFeatures.Length;
-        // Loops over this feature's octave features, but indexes perlin.octaves by the loop
-        // position i while the value comes from octaveID. The two only line up when every octave
-        // has a feature.
+        // Loops over this feature's octave features; each takes its octave, its value and its
+        // range by its octaveID.
         for (int i = 0; i < octaveCount; i++)
         {
-            PerlinOctave octave = perlin.octaves[i];
+            PerlinOctave octave = perlin.octaves[octaveFeatures[i].octaveID];
             // Same unsampled marker as on the profile: the octave range is computed lazily and
             // then stored on the octave object.
             if (octave.sampledRange.x > 100000f)

@@ -117,7 +117,7 @@ public static class PerlinNoise
                 if (octave.usePreviousRange && prevEffectiveOctave != null && prevResult != 0)
                 {
                     // Computes and stores the range on the octave itself, shared by later samples.
-                    if (prevEffectiveOctave.range.x < 100000)
+                    if (prevEffectiveOctave.range.x >= 100000)
                         prevEffectiveOctave.range = prevEffectiveOctave.GetRange();
 
                     float rangedPrevResult = Utils.Remap(prevResult, prevEffectiveOctave.range.x, prevEffectiveOctave.range.y, 0, 1);
@@ -254,7 +254,7 @@ public static class PerlinNoise
 
                 if (octave.usePreviousRange && prevEffectiveOctave != null && prevResult != 0)
                 {
-                    if (prevEffectiveOctave.range.x < 100000)
+                    if (prevEffectiveOctave.range.x >= 100000)
                         prevEffectiveOctave.range = prevEffectiveOctave.GetRange();
 
                     float rangedPrevResult = Utils.Remap(prevResult, prevEffectiveOctave.range.x, prevEffectiveOctave.range.y, 0, 1);
