@@ -394,7 +394,7 @@ public class GameAssets
             Option("Blue", Say("Picked Blue", "<?favcolor:blue>Blue it is. Deep and calm.", EmotionState.cool, junction)),
             Option("Orange", Say("Picked Orange", "<?favo>Orange! My favourite too.", EmotionState.party, junction)) };
         Dialogue question = Say("First Ask", "Give me a moment and I will design one for you.<?eventt:metAI> But first: which colour do you like most?", EmotionState.happy, colours);
-        Dialogue hello = Say("First Hello", "Oh! Hello there.<?fade4> I build worlds for whoever wanders by.", EmotionState.wakeHello, question);
+        Dialogue hello = Say("First Hello", "Oh! Hello there. I build worlds for whoever wanders by.", EmotionState.wakeHello, question);
         Dialogue welcomeBack = Say("First Again", "Welcome back. I kept your world warm.", EmotionState.happy);
 
         // Depth 1: a line that answers the mountains feedback comes first when it applies.
@@ -410,7 +410,7 @@ public class GameAssets
             Depth(a, Lines(DialogueSetMode.ordered, new[] { welcomeBack }, hello), Lines(DialogueSetMode.random, Say("Enter First", "A world, just for you.")), false),
             Depth(a, second, Lines(DialogueSetMode.random, Say("Enter Next 1", "Another world."), Say("Enter Next 2", "Something new, with a touch of <favColor>.")), true) };
         depth.botData = Depth(a, Lines(DialogueSetMode.ordered, new[] { Say("Bot Again", "Another shared world. Enjoy.", EmotionState.botIdle) },
-                Say("Bot Hello", "This world came from a seed someone shared.<?fade3> I am only the caretaker here.", EmotionState.botIdle)),
+                Say("Bot Hello", "This world came from a seed someone shared. I am only the caretaker here.", EmotionState.botIdle)),
             Lines(DialogueSetMode.random, Say("Enter Seed", "A shared world.")), false);
         depth.botData.beginnings = new[] { "<intro>." };
         // Compiled with the depths, so the curve constructor's noise needs no compile at use.

@@ -207,8 +207,8 @@ public class DialogueManager : MonoBehaviour
                 importantQueue = new System.Collections.Generic.List<Dialogue>();
                 for (int i = 0; i < InterfaceManager.instance.lastParameters.Count; i++) {
                     // Bounded parameters always say something, high for a value of 1 or more and
-                    // low otherwise. Unbounded ones speak only for values of -1 or less or 1 or
-                    // more, so 0 adds nothing.
+                    // low otherwise. Unbounded ones speak only for Less (0) or More (2), so Same
+                    // (1) adds nothing.
                     if (InterfaceManager.instance.lastParameters[i].lastBounded) {
                         if (InterfaceManager.instance.feedbackButtons[i].selectedValue >= 1) {
                             Dialogue pickOption = InterfaceManager.instance.lastParameters[i].boundedHigh.PickDialogue();
@@ -222,12 +222,12 @@ public class DialogueManager : MonoBehaviour
                             }
                         }
                     } else {
-                        if (InterfaceManager.instance.feedbackButtons[i].selectedValue <= -1) {
+                        if (InterfaceManager.instance.feedbackButtons[i].selectedValue <= 0) {
                             Dialogue pickOption = InterfaceManager.instance.lastParameters[i].importantLess.PickDialogue();
                             if (HasText(pickOption)) {
                                 importantQueue.Add(pickOption);
                             }
-                        } else if (InterfaceManager.instance.feedbackButtons[i].selectedValue >= 1) {
+                        } else if (InterfaceManager.instance.feedbackButtons[i].selectedValue >= 2) {
                             Dialogue pickOption = InterfaceManager.instance.lastParameters[i].importantMore.PickDialogue();
                             if (HasText(pickOption)) {
                                 importantQueue.Add(pickOption);
@@ -279,12 +279,12 @@ public class DialogueManager : MonoBehaviour
                             break;
                         }
                     } else {
-                        if (InterfaceManager.instance.feedbackButtons[i].selectedValue <= -1) {
+                        if (InterfaceManager.instance.feedbackButtons[i].selectedValue <= 0) {
                             if (InterfaceManager.instance.lastParameters[i].importantLess.HasNext()) {
                                 hasFollowup = true;
                                 break;
                             }
-                        } else if (InterfaceManager.instance.feedbackButtons[i].selectedValue >= 1) {
+                        } else if (InterfaceManager.instance.feedbackButtons[i].selectedValue >= 2) {
                             if (InterfaceManager.instance.lastParameters[i].importantMore.HasNext()) {
                                 hasFollowup = true;
                                 break;

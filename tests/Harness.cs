@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// One test's engine: a fresh data folder, a reset host with the example's scenes, a scene loaded, frames stepped,
+/// controls used as a player would (as example/Program.cs does), and the Debug lines collected.
+/// Use it with `using var h = new Harness();` (or `new Harness("World")`).
+/// </summary>
+public sealed class Harness : IDisposable
+{
+    public const float Dt = 1f / 60f;
+    public readonly string dataDir = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
+    public readonly List<string> log = new List<string>();
+    readonly Action<string> onLog;
+
+    public Harness(string scene = "Menu")
+    {
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        Directory.CreateDirectory(dataDir);
+        Environment.SetEnvironmentVariable("PROGRAM_DATA_DIR", dataDir);
+        onLog = line => { lock (log) log.Add(line); };
+        Debug.onLog += onLog;
+        EngineHost.Reset();
+        // Application.isQuitting has no reset; a previous test may have quit.
+        typeof(Application).GetProperty("isQuitting")?.GetSetMethod(true)?.Invoke(null, new object[] { false });
+        // The statics the menu sets before the World scene: slot 0 and no seed, as a new game in the first slot.
+        SaveManager.saveSlot = 0;
+        NoiseManager.appliedSeed = "";
+        MenuManager.selectedMusic = null;
+        Scenes.Register();
+        if (scene != null) Load(scene);
+    }
+
+    public void Load(string scene) => EngineHost.LoadScene(scene);
+
+    public void Frames(int n) { for (int i = 0; i < n; i++) EngineHost.Step(Dt); }
+
+    /// <summary>Steps until the condition holds (checked before each frame); false if it never did within maxFrames.</summary>
+    public bool StepUntil(Func<bool> condition, int maxFrames = 3000)
+    {
+        for (int i = 0; i < maxFrames; i++)
+        {
+            if (condition()) return true;
+            EngineHost.Step(Dt);
+        }
+        return condition();
+    }
+
+    /// <summary>Steps the given seconds of frames at 1/60 s.</summary>
+    public void Seconds(float seconds) => Frames((int)Math.Round(seconds * 60));
+
+    /// <summary>
+    /// In the World scene: talks through the AI's lines as a player would (a key for each line, the first
+    /// option when asked) until the world is entered and the player has control. False if not within maxFrames.
+    /// eachFrame, if given, runs before every frame (to watch the loading).
+    /// </summary>
+    public bool EnterWorld(int maxFrames = 3000, Action eachFrame = null) => StepUntil(() =>
+    {
+        eachFrame?.Invoke();
+        if (!Transition.instance.loading && PlayerController.instance.canControl) return true;
+        if (DialogueManager.instance.askingQuestion) Click("Option 1");
+        else if (DialogueManager.instance.PlayingConversation() && Time.frameCount % 20 == 0) EngineHost.Tap(KeyCode.E);
+        return false;
+    }, maxFrames);
+
+    /// <summary>Taps a key (down for the next frame) and steps that frame.</summary>
+    public void Tap(KeyCode key) { EngineHost.Tap(key); Frames(1); }
+
+    /// <summary>Holds a key for the given frames, then releases it.</summary>
+    public void Hold(KeyCode key, int frames) { EngineHost.Press(key); Frames(frames); EngineHost.Release(key); }
+
+    /// <summary>Clicks the usable button of that name; false if there is none.</summary>
+    public bool Click(string name)
+    {
+        Button b = Find<Button>(name);
+        if (!Use(b)) return false;
+        b.onClick.Invoke();
+        return true;
+    }
+
+    /// <summary>Drags the usable slider of that name to the value; false if there is none.</summary>
+    public bool Slide(string name, float value)
+    {
+        Slider s = Find<Slider>(name);
+        if (!Use(s)) return false;
+        s.value = value;
+        return true;
+    }
+
+    /// <summary>Types the text into the usable input field of that name (replacing its text); false if there is none.</summary>
+    public bool Type(string name, string text)
+    {
+        TMP_InputField f = Find<TMP_InputField>(name);
+        if (!Use(f)) return false;
+        f.text = text;
+        return true;
+    }
+
+    public static T Find<T>(string name) where T : Selectable =>
+        Object.FindObjectsOfType<T>().FirstOrDefault(s => s.name == name && Usable(s));
+
+    /// <summary>The active GameObject of that name, or null.</summary>
+    public static GameObject Named(string name) => Object.FindObjectsOfType<Transform>().FirstOrDefault(t => t.name == name)?.gameObject;
+
+    /// <summary>The first visible text object of that name, or null.</summary>
+    public static TMP_Text Text(string name) => Object.FindObjectsOfType<TMP_Text>().FirstOrDefault(t => t.name == name && Visible(t));
+
+    public bool Logged(string part) { lock (log) return log.Any(l => l.Contains(part)); }
+
+    public string[] Errors() { lock (log) return log.Where(l => l.StartsWith("Error")).ToArray(); }
+
+    // A click or drag first gives the control the focus.
+    static bool Use(Selectable s)
+    {
+        if (s != null && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(s.gameObject);
+        return s != null;
+    }
+
+    public static bool Usable(Selectable s) => s.IsInteractable() && Visible(s);
+
+    // Hidden by a transparent colour or a transparent CanvasGroup above it.
+    public static bool Visible(Component c)
+    {
+        if (c is Graphic g && g.color.a <= 0) return false;
+        for (Transform t = c.transform; t != null; t = t.parent)
+        {
+            CanvasGroup group = t.GetComponent<CanvasGroup>();
+            if (group == null || !group.enabled) continue;
+            if (group.alpha <= 0) return false;
+            if (group.ignoreParentGroups) break;
+        }
+        return true;
+    }
+
+    public void Dispose()
+    {
+        Debug.onLog -= onLog;
+        EngineHost.Reset();
+        try { Directory.Delete(dataDir, true); } catch (IOException) { }
+    }
+}
