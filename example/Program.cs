@@ -13,7 +13,7 @@ using Object = UnityEngine.Object;
 /// Plays the engine's part: starts the Menu scene, runs frames at 1/60 s with the player's input read from standard
 /// input, and prints what a player would see.
 /// </summary>
-static class Program
+public static class Program
 {
     // The visible texts and what was last printed for them.
     static readonly Dictionary<TMP_Text, string> shown = new Dictionary<TMP_Text, string>();
@@ -70,7 +70,7 @@ static class Program
         }
     }
 
-    static T Find<T>(string name) where T : Selectable => Object.FindObjectsOfType<T>().FirstOrDefault(s => s.name == name && Usable(s));
+    public static T Find<T>(string name) where T : Selectable => Object.FindObjectsOfType<T>().FirstOrDefault(s => s.name == name && Usable(s));
 
     // A player's click or drag first gives the control the focus.
     static bool Use(Selectable s, string name)
@@ -80,10 +80,10 @@ static class Program
         return s != null;
     }
 
-    static bool Usable(Selectable s) => s.IsInteractable() && Visible(s);
+    public static bool Usable(Selectable s) => s.IsInteractable() && Visible(s);
 
     // Hidden by a transparent colour or a transparent CanvasGroup above it.
-    static bool Visible(Component c)
+    public static bool Visible(Component c)
     {
         if (c is Graphic g && g.color.a <= 0) return false;
         for (Transform t = c.transform; t != null; t = t.parent)

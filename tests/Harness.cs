@@ -107,14 +107,13 @@ public sealed class Harness : IDisposable
         return true;
     }
 
-    public static T Find<T>(string name) where T : Selectable =>
-        Object.FindObjectsOfType<T>().FirstOrDefault(s => s.name == name && Usable(s));
+    public static T Find<T>(string name) where T : Selectable => Program.Find<T>(name);
 
     /// <summary>The active GameObject of that name, or null.</summary>
     public static GameObject Named(string name) => Object.FindObjectsOfType<Transform>().FirstOrDefault(t => t.name == name)?.gameObject;
 
     /// <summary>The first visible text object of that name, or null.</summary>
-    public static TMP_Text Text(string name) => Object.FindObjectsOfType<TMP_Text>().FirstOrDefault(t => t.name == name && Visible(t));
+    public static TMP_Text Text(string name) => Object.FindObjectsOfType<TMP_Text>().FirstOrDefault(t => t.name == name && Program.Visible(t));
 
     public bool Logged(string part) { lock (log) return log.Any(l => l.Contains(part)); }
 
@@ -125,22 +124,6 @@ public sealed class Harness : IDisposable
     {
         if (s != null && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(s.gameObject);
         return s != null;
-    }
-
-    public static bool Usable(Selectable s) => s.IsInteractable() && Visible(s);
-
-    // Hidden by a transparent colour or a transparent CanvasGroup above it.
-    public static bool Visible(Component c)
-    {
-        if (c is Graphic g && g.color.a <= 0) return false;
-        for (Transform t = c.transform; t != null; t = t.parent)
-        {
-            CanvasGroup group = t.GetComponent<CanvasGroup>();
-            if (group == null || !group.enabled) continue;
-            if (group.alpha <= 0) return false;
-            if (group.ignoreParentGroups) break;
-        }
-        return true;
     }
 
     public void Dispose()

@@ -26,17 +26,6 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Object o ? this == o : other is null && destroyed;
         public override int GetHashCode() => base.GetHashCode();
 
-        public static void Destroy(Object o)
-        {
-            if (o is GameObject go) Loop.DestroyGameObject(go);
-            else if (o is Transform) Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
-            else if (o is Component c)
-            {
-                Loop.DestroyComponent(c);
-                if (!(c.gameObject is null)) c.gameObject.components.Remove(c);
-            }
-            else if (!(o is null)) o.destroyed = true;
-        }
 
         public static T FindObjectOfType<T>() where T : Object
         {
@@ -186,7 +175,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled => isEnabled && !(gameObject is null) && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour

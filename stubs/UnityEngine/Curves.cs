@@ -62,23 +62,6 @@ namespace UnityEngine
 
         public int length => sorted.Length;
 
-        /// <summary>
-        /// Returns the new key's index, or -1 when a key already has that time.
-        /// </summary>
-        public int AddKey(Keyframe key)
-        {
-            lock (gate)
-            {
-                Keyframe[] old = sorted;
-                if (old.Any(k => k.time == key.time)) return -1;
-                int index = old.Count(k => k.time < key.time);
-                sorted = old.Take(index).Append(key).Concat(old.Skip(index)).ToArray();
-                return index;
-            }
-        }
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-
         public float Evaluate(float time)
         {
             Keyframe[] k = sorted;

@@ -43,11 +43,9 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => current.Contains(key);
         public static bool GetKeyDown(KeyCode key) => current.Contains(key) && !previous.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => !current.Contains(key) && previous.Contains(key);
 
         public static bool GetButton(string buttonName) => GetKey(Button(buttonName));
         public static bool GetButtonDown(string buttonName) => GetKeyDown(Button(buttonName));
-        public static bool GetButtonUp(string buttonName) => GetKeyUp(Button(buttonName));
 
         // Keyboard axes without smoothing: -1, 0 or 1.
         public static float GetAxis(string axisName) => GetAxisRaw(axisName);

@@ -168,6 +168,5 @@ namespace UnityEngine
     public class PhysicMaterial : Object
     {
         public float staticFriction { get; set; } = 0.6f;
-        public float dynamicFriction { get; set; } = 0.6f;
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
         public void SetVector(string name, Vector4 value) => vectors[name] = value;
         public Color GetColor(string name) => colors.TryGetValue(name, out Color c) ? c : Color.clear;
         public float GetFloat(string name) => floats.TryGetValue(name, out float f) ? f : 0;
-        public Vector4 GetVector(string name) => vectors.TryGetValue(name, out Vector4 v) ? v : Vector4.zero;
     }
 
     public sealed class Shader : Object
@@ -25,7 +24,6 @@ namespace UnityEngine
 
         public static void EnableKeyword(string keyword) { lock (keywords) keywords.Add(keyword); }
         public static void DisableKeyword(string keyword) { lock (keywords) keywords.Remove(keyword); }
-        public static bool IsKeywordEnabled(string keyword) { lock (keywords) return keywords.Contains(keyword); }
     }
 
     public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
