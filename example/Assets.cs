@@ -179,11 +179,21 @@ public class GameAssets
 
         return Perlin("Terrain", count, new[] {
                 Octave("Hills", hills, Evo(0.02f, 0.05f), OctaveType.perlin, shapes, 0.5f),
-                Octave("Bumps", Evo(0.4f, 1.2f), Evo(0.12f, 0.25f), OctaveType.perlin, shapes, 0.3f),
+                Bumps(shapes),
                 Octave("Ridges", Evo(1, 2.5f), Evo(0.05f, 0.1f), OctaveType.triangle, shapes, 0) },
             // Compiled at run time: ridges get a random share of their height, nested profiles are scaled.
             "if (name == \"Ridges\") scale.value *= curves[0].Evaluate(Random.Range(0f, 1f));",
             "if (depth > 0) perlin.altScale *= scaleMod;");
+    }
+
+    /// <summary>
+    /// Bumps are scaled by where the octave before them lies in its range.
+    /// </summary>
+    static OctaveConstructor Bumps(CurveConstructor shapes)
+    {
+        OctaveConstructor bumps = Octave("Bumps", Evo(0.4f, 1.2f), Evo(0.12f, 0.25f), OctaveType.perlin, shapes, 0.3f);
+        bumps.usePreviousRangFrequency = E(CFlat(1));
+        return bumps;
     }
 
     /// <summary>
@@ -415,6 +425,8 @@ public class GameAssets
         depth.botData.beginnings = new[] { "<intro>." };
         // Compiled with the depths, so the curve constructor's noise needs no compile at use.
         depth.bonusProcessors = new[] { a.curveVariation };
+        // The second depth blends that bonus profile into its worlds.
+        depth.data[1].loadPerfect = true;
         return depth;
     }
 }

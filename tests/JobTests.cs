@@ -370,6 +370,12 @@ public class JobTests
         Assert.StartsWith("Intro ", said[0]);
         Assert.StartsWith("Second ", said[4]);
         Assert.NotEqual(firstSeed, NoiseManager.instance.activeSeed);
+        // The second depth blends in its bonus profile; with the bumps using the hills' range, every vertex stays finite.
+        Assert.Equal(1, NoiseManager.instance.perfectCount);
+        Mesh[] meshes = Object.FindObjectsOfType<ChunkMesh>().Select(m => m.meshFilter.mesh).ToArray();
+        Assert.NotEmpty(meshes);
+        Assert.All(meshes.SelectMany(m => m.vertices), v => Assert.True(float.IsFinite(v.y)));
+        Assert.All(meshes.SelectMany(m => m.colors), c => Assert.True(float.IsFinite(c.r + c.g + c.b)));
         Assert.False(ui.paused);
         Assert.Equal(1, Time.timeScale);
     }

@@ -352,6 +352,24 @@ public class CurveRules : RuleTest
 
 public class NoiseRules : RuleTest
 {
+    // The designer's processor text is compiled at run time and runs on each generated octave and on the profile; a text
+    // that does not compile stops with its compiler error.
+    [Fact]
+    public void ProcessorTextIsCompiledAndChangesTheGeneratedProfile()
+    {
+        PerlinConstructor c = GameAssets.Create().surface;
+        c.octaveProcessors = "scale.usePerlin = false; scale.value = 42;";
+        c.perlinProcessors = "perlin.altScale = 3;";
+        c.CompileProcessors(true);
+        PerlinProfile p = null;
+        RunToEnd(c.GenerateProfile(0, v => p = v));
+        Assert.All(p.octaves, o => Assert.Equal(42, o.scale.GetValue(5, 5)));
+        Assert.Equal(3, p.altScale);
+
+        c.octaveProcessors = "scale.value = ;";
+        Assert.Contains("error CS", Assert.ThrowsAny<Exception>(() => c.CompileProcessors(true)).Message);
+    }
+
     // The first octave adds 2, the second is blended by the mode; values[1] is what was blended in.
     [Theory]
     [InlineData(BlendMode.addition, 3f, 1f, 5f, 3f)]
