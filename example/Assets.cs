@@ -12,7 +12,6 @@ public class GameAssets
     public DepthAsset depthAsset;
     public ColorConstructor colors;
     public PerlinConstructor terrain, surface, colorVariation, curveVariation;
-    public CurveConstructor shapes;
     public TriangleConstructor triangles;
     public ParameterSet[] parameterSets;
 
@@ -45,8 +44,7 @@ public class GameAssets
         a.emotes = emotes.ToArray();
 
         a.curveVariation = Perlin("Curve Variation", CFlat(1), new[] { Octave("Blend", Evo(1, 1), Evo(0.02f, 0.05f), OctaveType.perlin, null, 0) });
-        a.shapes = Shapes(a.curveVariation);
-        a.terrain = Terrain(a.shapes);
+        a.terrain = Terrain(Shapes(a.curveVariation));
         a.surface = Perlin("Surface", CFlat(1), new[] { Octave("Swell", Evo(2, 5), Evo(0.004f, 0.01f), OctaveType.perlin, null, 0) });
         a.colorVariation = Perlin("Color Variation", CFlat(1), new[] { Octave("Patches", Evo(1, 1), Evo(0.5f, 1f), OctaveType.perlin, null, 0) });
         a.colors = Colors(a.colorVariation);
@@ -97,7 +95,7 @@ public class GameAssets
     }
 
     static ConditionalAnimationCurve C(AnimationCurve fallback, params CurveCondition[] conditions) => new ConditionalAnimationCurve(conditions, fallback);
-    static ConditionalAnimationCurve CFlat(float value) => C(Flat(value));
+    public static ConditionalAnimationCurve CFlat(float value) => C(Flat(value));
     static ConditionalAnimationCurve CLine(float from, float to) => C(Line(from, to));
     static EvolvingCurve E(ConditionalAnimationCurve curve) => new EvolvingCurve(new[] { curve }, Utils.GetDefaultConditionalCurve(CurveType.linearDown, 4f, 1f));
 

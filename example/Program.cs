@@ -48,20 +48,17 @@ public static class Program
                 case "press": if (Enum.TryParse(rest, true, out key)) EngineHost.Tap(key); else Console.WriteLine("no key " + rest); break;
                 case "hold": if (Enum.TryParse(rest, true, out key)) EngineHost.Press(key); else Console.WriteLine("no key " + rest); break;
                 case "release": if (Enum.TryParse(rest, true, out key)) EngineHost.Release(key); else Console.WriteLine("no key " + rest); break;
-                case "click":
-                    Button button = Find<Button>(rest);
-                    if (Use(button, rest)) button.onClick.Invoke();
-                    break;
+                case "click": Click(rest); break;
                 case "slide":
                     int last = rest.LastIndexOf(' ');
-                    Slider slider = last < 0 ? null : Find<Slider>(rest.Substring(0, last));
-                    if (Use(slider, rest) && float.TryParse(rest.Substring(last + 1), out float value)) slider.value = value;
+                    if (last > 0 && float.TryParse(rest.Substring(last + 1), out float value)) Slide(rest.Substring(0, last), value);
+                    else Console.WriteLine("slide NAME VALUE");
                     break;
                 case "type":
-                    // The field's name is the longest one that starts the rest; the text follows it.
-                    TMP_InputField field = Object.FindObjectsOfType<TMP_InputField>().Where(f => rest == f.name || rest.StartsWith(f.name + " "))
-                        .OrderByDescending(f => f.name.Length).FirstOrDefault(Usable);
-                    if (Use(field, rest)) field.text = rest.Length > field.name.Length ? rest.Substring(field.name.Length + 1) : "";
+                    // The field's name is the longest usable one that starts the rest; the text follows it.
+                    string name = Object.FindObjectsOfType<TMP_InputField>().Where(Usable).Select(f => f.name)
+                        .Where(n => rest == n || rest.StartsWith(n + " ")).OrderByDescending(n => n.Length).FirstOrDefault() ?? rest;
+                    Type(name, rest.Length > name.Length ? rest.Substring(name.Length + 1) : "");
                     break;
                 case "show": Show(); break;
                 case "quit": return;
@@ -71,6 +68,30 @@ public static class Program
     }
 
     public static T Find<T>(string name) where T : Selectable => Object.FindObjectsOfType<T>().FirstOrDefault(s => s.name == name && Usable(s));
+
+    /// <summary>Clicks the usable button of that name, as a player would; false if there is none.</summary>
+    public static bool Click(string name)
+    {
+        Button b = Find<Button>(name);
+        if (Use(b, name)) b.onClick.Invoke();
+        return b != null;
+    }
+
+    /// <summary>Drags the usable slider of that name to the value; false if there is none.</summary>
+    public static bool Slide(string name, float value)
+    {
+        Slider s = Find<Slider>(name);
+        if (Use(s, name)) s.value = value;
+        return s != null;
+    }
+
+    /// <summary>Types the text into the usable input field of that name, replacing its text; false if there is none.</summary>
+    public static bool Type(string name, string text)
+    {
+        TMP_InputField f = Find<TMP_InputField>(name);
+        if (Use(f, name)) f.text = text;
+        return f != null;
+    }
 
     // A player's click or drag first gives the control the focus.
     static bool Use(Selectable s, string name)
@@ -96,6 +117,9 @@ public static class Program
         return true;
     }
 
+    /// <summary>The text as a player reads it: without rich-text tags.</summary>
+    public static string Shown(string text) => Regex.Replace(text, "<[^>]*>", "");
+
     // Prints each visible text that appeared or changed, as the player would read it (without rich-text tags,
     // with its colour when tinted).
     static void PrintTexts()
@@ -109,7 +133,7 @@ public static class Program
             shown[t] = t.text;
             Color c = t.color;
             bool tinted = c.r < 0.99f || c.g < 0.99f || c.b < 0.99f;
-            Console.WriteLine("[" + t.name + "] " + Regex.Replace(t.text, "<[^>]*>", "") + (tinted ? "  (in " + new Color(c.r, c.g, c.b) + ")" : ""));
+            Console.WriteLine("[" + t.name + "] " + Shown(t.text) + (tinted ? "  (in " + new Color(c.r, c.g, c.b) + ")" : ""));
         }
         foreach (TMP_Text t in shown.Keys.Where(t => !now.Contains(t)).ToList()) shown.Remove(t);
     }

@@ -27,7 +27,7 @@ public static class Scenes
         EngineHost.RegisterScene("World", BuildWorld);
     }
 
-    static GameAssets Assets() => assets ??= GameAssets.Create();
+    public static GameAssets Assets() => assets ??= GameAssets.Create();
 
     // The order of the favourite colours that SaveSlot shows.
     static readonly Color[] slotColors = {
@@ -236,7 +236,7 @@ public static class Scenes
             loadingScreen, cover, transition, pauseMenu, ui, mainAI, dialogue.camera1, dialogue.camera2, dialogue, settings);
     }
 
-    static UtilsManager Utilities(EventSystem events, Camera camera, Light mainLight, Light fillLight)
+    public static UtilsManager Utilities(EventSystem events, Camera camera, Light mainLight, Light fillLight)
     {
         UtilsManager utils = Root("UtilsManager").AddComponent<UtilsManager>();
         utils.eventSystem = events;
@@ -267,7 +267,7 @@ public static class Scenes
         return go;
     }
 
-    static GameObject MeshPrefab()
+    public static GameObject MeshPrefab()
     {
         GameObject go = new GameObject("Chunk Mesh");
         go.SetActive(false);
@@ -393,7 +393,8 @@ public static class Scenes
     static GameObject AI(GameAssets a, string name)
     {
         GameObject go = Root(name);
-        go.AddComponent<Animator>();
+        // The scene's Animator comes with a controller asset, which AnimationController clears for Animancer.
+        go.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = name + " Controller" };
         AnimancerComponent animancer = go.AddComponent<AnimancerComponent>();
         AnimationController controller = go.AddComponent<AnimationController>();
         controller.animancer = animancer;

@@ -285,17 +285,17 @@ public class NoiseManager : MonoBehaviour
         {
             for (int z = -renderDistance; z <= renderDistance; z++)
             {
-                if (x * x + z * z <= renderDistance * renderDistance) offsets.Add(new Vector2Int(x, z));
+                if (Utils.SqrMagnitude(x, z) <= renderDistance * renderDistance) offsets.Add(new Vector2Int(x, z));
             }
         }
-        offsets.Sort((a, b) => (a.x * a.x + a.y * a.y).CompareTo(b.x * b.x + b.y * b.y));
+        offsets.Sort((a, b) => Utils.SqrMagnitude(a.x, a.y).CompareTo(Utils.SqrMagnitude(b.x, b.y)));
 
         visibilityCircle = offsets.ToArray();
         circleLevels = new int[visibilityCircle.Length];
         circleChunks = new Chunk[visibilityCircle.Length];
         for (int i = 0; i < visibilityCircle.Length; i++)
         {
-            float distance = Mathf.Sqrt(visibilityCircle[i].x * visibilityCircle[i].x + visibilityCircle[i].y * visibilityCircle[i].y);
+            float distance = Mathf.Sqrt(Utils.SqrMagnitude(visibilityCircle[i].x, visibilityCircle[i].y));
             circleLevels[i] = Mathf.Max(0, currentQuality - Mathf.FloorToInt(distance / levelDistance));
         }
 

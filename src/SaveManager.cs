@@ -68,8 +68,7 @@ public class SaveManager : MonoBehaviour
     /// </summary>
     public static bool GetGlobalParameter(string name)
     {
-        Dictionary<string, bool> parameters = LoadGlobal<bool>("Global Parameters");
-        return parameters.ContainsKey(name) && parameters[name];
+        return LoadGlobal<bool>("Global Parameters").GetValueOrDefault(name);
     }
 
     public static void SetGlobalParameter(string name, bool active)
@@ -84,8 +83,7 @@ public class SaveManager : MonoBehaviour
     /// </summary>
     public static int GetGlobalInteger(string name)
     {
-        Dictionary<string, int> integers = LoadGlobal<int>("Global Integers");
-        return integers.ContainsKey(name) ? integers[name] : 0;
+        return LoadGlobal<int>("Global Integers").GetValueOrDefault(name);
     }
 
     public static void SetGlobalInteger(string name, int value)
@@ -101,7 +99,7 @@ public class SaveManager : MonoBehaviour
     /// </summary>
     public static bool GetLocalParameter(string name)
     {
-        return instance.currentState.localParameters.ContainsKey(name) && instance.currentState.localParameters[name];
+        return instance.currentState.localParameters.GetValueOrDefault(name);
     }
 
     public static void SetLocalParameter(string name, bool active)

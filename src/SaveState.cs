@@ -38,7 +38,7 @@ public class SaveState
     /// </summary>
     public int GetParameter(string name)
     {
-        return aiParameters.ContainsKey(name) ? aiParameters[name] : 0;
+        return aiParameters.GetValueOrDefault(name);
     }
 
     /// <summary>

@@ -40,8 +40,6 @@ namespace UnityEngine
             mark = Time.unscaledTime;
         }
 
-        public void Stop() => playing = false;
-
         // Moves the play position on by the unscaled time since the last look.
         void Advance()
         {

@@ -9,18 +9,15 @@ namespace UnityEngine
 
         public static bool HasKey(string key) => DataFolder.Read(File).ContainsKey(key);
 
-        public static int GetInt(string key, int defaultValue = 0) =>
-            DataFolder.Read(File)[key] is JsonValue v && v.TryGetValue(out int i) ? i : defaultValue;
+        public static int GetInt(string key) => DataFolder.Read(File)[key] is JsonValue v && v.TryGetValue(out int i) ? i : 0;
 
-        public static void SetInt(string key, int value) => Set(key, JsonValue.Create(value));
-
-        public static void DeleteAll() => DataFolder.Write(File, new JsonObject());
-
-        static void Set(string key, JsonNode value)
+        public static void SetInt(string key, int value)
         {
             JsonObject data = DataFolder.Read(File);
             data[key] = value;
             DataFolder.Write(File, data);
         }
+
+        public static void DeleteAll() => DataFolder.Write(File, new JsonObject());
     }
 }

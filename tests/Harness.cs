@@ -5,8 +5,6 @@ using System.IO;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -14,7 +12,7 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// One test's engine: a fresh data folder, a reset host with the example's scenes, a scene loaded, frames stepped,
-/// controls used as a player would (as example/Program.cs does), and the Debug lines collected.
+/// and the Debug lines collected. Controls are used through Program.Click, Slide and Type, as a player's commands are.
 /// Use it with `using var h = new Harness();` (or `new Harness("World")`).
 /// </summary>
 public sealed class Harness : IDisposable
@@ -69,45 +67,13 @@ public sealed class Harness : IDisposable
     {
         eachFrame?.Invoke();
         if (!Transition.instance.loading && PlayerController.instance.canControl) return true;
-        if (DialogueManager.instance.askingQuestion) Click("Option 1");
+        if (DialogueManager.instance.askingQuestion) Program.Click("Option 1");
         else if (DialogueManager.instance.PlayingConversation() && Time.frameCount % 20 == 0) EngineHost.Tap(KeyCode.E);
         return false;
     }, maxFrames);
 
     /// <summary>Taps a key (down for the next frame) and steps that frame.</summary>
     public void Tap(KeyCode key) { EngineHost.Tap(key); Frames(1); }
-
-    /// <summary>Holds a key for the given frames, then releases it.</summary>
-    public void Hold(KeyCode key, int frames) { EngineHost.Press(key); Frames(frames); EngineHost.Release(key); }
-
-    /// <summary>Clicks the usable button of that name; false if there is none.</summary>
-    public bool Click(string name)
-    {
-        Button b = Find<Button>(name);
-        if (!Use(b)) return false;
-        b.onClick.Invoke();
-        return true;
-    }
-
-    /// <summary>Drags the usable slider of that name to the value; false if there is none.</summary>
-    public bool Slide(string name, float value)
-    {
-        Slider s = Find<Slider>(name);
-        if (!Use(s)) return false;
-        s.value = value;
-        return true;
-    }
-
-    /// <summary>Types the text into the usable input field of that name (replacing its text); false if there is none.</summary>
-    public bool Type(string name, string text)
-    {
-        TMP_InputField f = Find<TMP_InputField>(name);
-        if (!Use(f)) return false;
-        f.text = text;
-        return true;
-    }
-
-    public static T Find<T>(string name) where T : Selectable => Program.Find<T>(name);
 
     /// <summary>The active GameObject of that name, or null.</summary>
     public static GameObject Named(string name) => Object.FindObjectsOfType<Transform>().FirstOrDefault(t => t.name == name)?.gameObject;
@@ -118,13 +84,6 @@ public sealed class Harness : IDisposable
     public bool Logged(string part) { lock (log) return log.Any(l => l.Contains(part)); }
 
     public string[] Errors() { lock (log) return log.Where(l => l.StartsWith("Error")).ToArray(); }
-
-    // A click or drag first gives the control the focus.
-    static bool Use(Selectable s)
-    {
-        if (s != null && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(s.gameObject);
-        return s != null;
-    }
 
     public void Dispose()
     {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using PathologicalGames;
 using TMPro;
 using UnityEngine;
@@ -15,9 +14,6 @@ using Object = UnityEngine.Object;
 /// </summary>
 public class JobTests
 {
-    // The text a player reads: without rich-text tags.
-    static string Shown(TMP_Text t) => Regex.Replace(t.text, "<[^>]*>", "");
-
     static float Mixer(string name) => Scenes.assets.mixer.GetFloat(name, out float v) ? v : float.NaN;
 
     static float Flat(Vector3 v) => new Vector2(v.x, v.z).magnitude;
@@ -54,7 +50,7 @@ public class JobTests
     {
         using var h = new Harness("Menu");
         ES3.Save("Slot0", new SaveState { depth = 1 });
-        Assert.True(h.Click("New Game"));
+        Assert.True(Program.Click("New Game"));
         Assert.True(h.StepUntil(() => EngineHost.activeScene == "World", 200));
         Assert.Equal(1, SaveManager.saveSlot);
         Assert.Equal(0, UtilsManager.instance.depth);
@@ -64,15 +60,15 @@ public class JobTests
         ES3.Save("Slot2", new SaveState { depth = 1 });
         h.Load("Menu");
         h.Frames(1);
-        Assert.True(h.Click("New Game"));
+        Assert.True(Program.Click("New Game"));
         h.Frames(1);
         Assert.Equal(3, MenuManager.instance.tabAnimator.GetInteger("State"));
         Assert.Equal("Menu", EngineHost.activeScene);
-        Assert.True(h.Click("Slot 3"));
+        Assert.True(Program.Click("Slot 3"));
         h.Frames(1);
         Assert.True(MenuManager.instance.slots[2].overwriteConfirmation.activeSelf);
         Assert.True(ES3.KeyExists("Slot2"));
-        Assert.True(h.Click("Slot 3"));
+        Assert.True(Program.Click("Slot 3"));
         Assert.False(ES3.KeyExists("Slot2"));
         Assert.True(h.StepUntil(() => EngineHost.activeScene == "World", 200));
         Assert.Equal(2, SaveManager.saveSlot);
@@ -84,14 +80,14 @@ public class JobTests
     {
         using var h = new Harness("Menu");
         ES3.Save("Slot1", new SaveState { depth = 1, hoursPlayed = 2, minutesPlayed = 5, favColor = "blue" });
-        Assert.True(h.Click("Load Game"));
+        Assert.True(Program.Click("Load Game"));
         h.Frames(1);
         SaveSlot[] slots = MenuManager.instance.slots;
-        Assert.Equal("EMPTY", Shown(slots[0].textMesh));
-        Assert.Equal("Save 2   2:05", Shown(slots[1].textMesh));
+        Assert.Equal("EMPTY", Program.Shown(slots[0].textMesh.text));
+        Assert.Equal("Save 2   2:05", Program.Shown(slots[1].textMesh.text));
         Assert.Equal(slots[1].colors[4], slots[1].textMesh.color);
-        Assert.False(h.Click("Slot 1"));
-        Assert.True(h.Click("Slot 2"));
+        Assert.False(Program.Click("Slot 1"));
+        Assert.True(Program.Click("Slot 2"));
         Assert.True(h.StepUntil(() => EngineHost.activeScene == "World", 200));
         Assert.Equal(1, SaveManager.saveSlot);
         Assert.Equal(1, UtilsManager.instance.depth);
@@ -102,21 +98,22 @@ public class JobTests
     public void Job04_SeedEntryValidatesThenStartsASeededWorld()
     {
         using var h = new Harness("Menu");
-        Assert.True(h.Click("Enter Seed"));
+        Assert.True(Program.Click("Enter Seed"));
         h.Frames(1);
         SeedField seed = MenuManager.instance.seedField;
-        Assert.True(h.Type("Seed Field", "abc"));
+        Assert.True(Program.Type("Seed Field", "abc"));
         Assert.Equal("Seed must be 9 characters long (currently 3)", seed.validationText.text);
         Assert.False(seed.validationButton.interactable);
-        Assert.True(h.Type("Seed Field", "ab cd!!f!"));
+        // Ten characters: past the length check, which asks for nine or more, to the character check.
+        Assert.True(Program.Type("Seed Field", "ab cd!!f!g"));
         Assert.Equal("The seed cannot contain SPACE !", seed.validationText.text);
-        Assert.False(h.Click("Play Seed"));
-        Assert.True(h.Type("Seed Field", ""));
+        Assert.False(Program.Click("Play Seed"));
+        Assert.True(Program.Type("Seed Field", ""));
         Assert.Equal("", seed.validationText.text);
         Assert.False(seed.validationButton.interactable);
-        Assert.True(h.Type("Seed Field", "abcdEFG12"));
+        Assert.True(Program.Type("Seed Field", "abcdEFG12"));
         Assert.Equal("", seed.validationText.text);
-        Assert.True(h.Click("Play Seed"));
+        Assert.True(Program.Click("Play Seed"));
         Assert.True(h.StepUntil(() => EngineHost.activeScene == "World", 200));
         Assert.Equal(-1, SaveManager.saveSlot);
         Assert.True(h.StepUntil(() => NoiseManager.instance.activeSeed == "abcdEFG12", 300));
@@ -127,12 +124,12 @@ public class JobTests
     public void Job05_SettingsAreSavedRestoredAndApplied()
     {
         using var h = new Harness("Menu");
-        Assert.True(h.Click("Settings"));
+        Assert.True(Program.Click("Settings"));
         h.Frames(1);
-        Assert.True(h.Slide("Music", 50));
-        Assert.True(h.Slide("Render Distance", 0));
-        Assert.True(h.Slide("Render Quality", 1));
-        Assert.True(h.Slide("Sensitivity", 20));
+        Assert.True(Program.Slide("Music", 50));
+        Assert.True(Program.Slide("Render Distance", 0));
+        Assert.True(Program.Slide("Render Quality", 1));
+        Assert.True(Program.Slide("Sensitivity", 20));
         Assert.Equal(50, PlayerPrefs.GetInt("Music"));
         Assert.Equal(0, PlayerPrefs.GetInt("Render Distance"));
         Assert.Equal(-8, Mixer("Music Volume"), 3);
@@ -142,7 +139,7 @@ public class JobTests
         Assert.Equal("50%", SettingsManager.instance.musicAmount.text);
         Assert.Equal(-8, Mixer("Music Volume"), 3);
 
-        Assert.True(h.Click("New Game"));
+        Assert.True(Program.Click("New Game"));
         Assert.True(h.StepUntil(() => EngineHost.activeScene == "World", 200));
         h.Frames(1);
         Assert.Equal(-8, Mixer("Music Volume"), 3);
@@ -168,7 +165,7 @@ public class JobTests
         {
             h.Seconds(2);
             float volume = MenuManager.instance.musicSource.volume;
-            Assert.True(h.Click("Quit"));
+            Assert.True(Program.Click("Quit"));
             h.Frames(30);
             Assert.False(Application.isQuitting);
             Assert.False(MenuManager.instance.globalGroup.interactable);
@@ -294,7 +291,7 @@ public class JobTests
         // The options line: one button per option; picking one runs its line and its event.
         Assert.True(d.askingQuestion);
         Assert.Equal(new[] { "Red", "Green", "Blue", "Orange" }, d.buttonTexts.Select(t => t.text));
-        Assert.True(h.Click("Option 3"));
+        Assert.True(Program.Click("Option 3"));
         Assert.Equal("Picked Blue", d.currentDialogue.name);
         Assert.All(d.buttons, b => Assert.False(b.activeSelf));
         Assert.True(h.StepUntil(() => !d.typing, 200));
@@ -325,14 +322,14 @@ public class JobTests
         Assert.Equal(0, Time.timeScale);
         h.Seconds(0.6f);
         Assert.Equal("Seed: " + firstSeed, Harness.Text("Seed Display Text").text);
-        Assert.True(h.Click("Settings Tab"));
+        Assert.True(Program.Click("Settings Tab"));
         Assert.Equal(1, ui.tabContents[2].alpha);
         Assert.Equal(0, ui.tabContents[0].alpha);
-        Assert.True(h.Click("Rating Tab"));
+        Assert.True(Program.Click("Rating Tab"));
         h.Frames(1);
-        Assert.Null(Harness.Find<UnityEngine.UI.Button>("Next World"));
+        Assert.Null(Program.Find<UnityEngine.UI.Button>("Next World"));
 
-        Assert.True(h.Click("Rate Good"));
+        Assert.True(Program.Click("Rate Good"));
         h.Frames(1);
         Assert.Equal(2, ui.lastRating);
         for (int i = 0; i < 3; i++)
@@ -342,14 +339,14 @@ public class JobTests
             string[] labels = p.parameter == AIParameter.glitchiness ? new[] { "More", "Same", "More" } : new[] { "Less", "Same", "More" };
             Assert.Equal(labels, ui.feedbackButtons[i].paramAnswerNames.Select(t => t.text));
         }
-        Assert.True(h.Click("Q1 More"));
-        Assert.True(h.Click("Q2 Same"));
+        Assert.True(Program.Click("Q1 More"));
+        Assert.True(Program.Click("Q2 Same"));
         Assert.False(ui.nextWorldButton.interactable);
-        Assert.True(h.Click("Q3 Less"));
+        Assert.True(Program.Click("Q3 Less"));
         Assert.True(ui.nextWorldButton.interactable);
         ParameterSet[] asked = ui.parameters.ToArray();
 
-        Assert.True(h.Click("Next World"));
+        Assert.True(Program.Click("Next World"));
         Assert.Equal(1, UtilsManager.instance.depth);
         Assert.True(h.StepUntil(() => ES3.KeyExists("Slot0") && ES3.Load<SaveState>("Slot0").depth == 1, 200));
         SaveState saved = ES3.Load<SaveState>("Slot0");
@@ -395,8 +392,8 @@ public class JobTests
         Assert.InRange(minutes, 1, 2);
         h.Tap(KeyCode.Tab);
         h.Seconds(0.6f);
-        Assert.True(h.Click("Save Tab"));
-        Assert.True(h.Click("Save And Quit"));
+        Assert.True(Program.Click("Save Tab"));
+        Assert.True(Program.Click("Save And Quit"));
         Assert.True(h.StepUntil(() => EngineHost.activeScene == "Menu", 200));
         Assert.Equal(1, Time.timeScale);
         saved = ES3.Load<SaveState>("Slot0");
@@ -426,11 +423,11 @@ public class JobTests
         h.Seconds(0.6f);
         Assert.Equal("Seed: abcdEFG12", Harness.Text("Seed Mode Display Text").text);
         GUIUtility.systemCopyBuffer = "";
-        Assert.True(h.Click("Copy World Seed"));
+        Assert.True(Program.Click("Copy World Seed"));
         Assert.Equal("abcdEFG12", GUIUtility.systemCopyBuffer);
-        Assert.True(h.Click("Paste World Seed"));
+        Assert.True(Program.Click("Paste World Seed"));
         Assert.Equal("abcdEFG12", ui.seedField.field.text);
-        Assert.True(h.Click("Play World Seed"));
+        Assert.True(Program.Click("Play World Seed"));
 
         // The same seed gives the same world: the same ground under the spawn point, the same noise.
         Assert.True(h.StepUntil(() => LoadingBar.instance.loadState == LoadState.generating, 600));
@@ -489,7 +486,7 @@ public class JobTests
         // "Save me" puts the player back above the spawn point, at rest.
         h.Tap(KeyCode.Tab);
         h.Seconds(0.6f);
-        Assert.True(h.Click("Save Me"));
+        Assert.True(Program.Click("Save Me"));
         Near(spawn, p.transform.position);
         Near(Vector3.zero, p.rb.velocity);
     }
@@ -546,7 +543,9 @@ public class JobTests
         Assert.True(h.StepUntil(visible, 60));
         Assert.Equal("Press W A S D to move", hint.text);
         h.Seconds(1);
-        h.Hold(KeyCode.D, 5);
+        EngineHost.Press(KeyCode.D);
+        h.Frames(5);
+        EngineHost.Release(KeyCode.D);
         Assert.False(visible());
         Assert.True(h.StepUntil(visible, 60));
         Assert.Equal("Move the mouse to look around", hint.text);

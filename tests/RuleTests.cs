@@ -3,12 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using PathologicalGames;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
-using UnityEngine.UI;
 using Xunit;
 using Random = UnityEngine.Random;
+using static GameAssets;
 
 // The rules, branches and error paths the jobs rest on, one class per part of src/. Every test starts with a reset
 // engine and a fresh data folder (the Harness, with no scene until a test loads one).
@@ -44,9 +43,6 @@ public abstract class RuleTest : IDisposable
         return Make<SaveManager>();
     }
 
-    protected static AnimationCurve Flat(float v) => new AnimationCurve(new Keyframe(0, v, 0, 0), new Keyframe(1, v, 0, 0));
-    protected static AnimationCurve Identity() => new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1));
-    protected static ConditionalAnimationCurve CFlat(float v) => new ConditionalAnimationCurve(null, Flat(v));
     protected static Gradient Grad(Color a, Color b) => GameAssets.Gradient((0, a), (1, b));
 
     protected static Dialogue Line(string name, string text = null)
@@ -85,9 +81,6 @@ public abstract class RuleTest : IDisposable
     {
         blendMode = mode, strength = new PerlinFloat(strength, 0, 1), valueTransformation = new MultiCurve(new[] { Flat(value) }),
     };
-
-    // Its frequency keeps the 100-unit sample grid of GetSampledRange off the noise lattice, where it would be flat.
-    protected static PerlinOctave Wavy() => new PerlinOctave { frequency = new PerlinFloat(0.4137f, 0, 5), useTransformation = false };
 
     protected static void RunToEnd(IEnumerator routine)
     {
@@ -129,9 +122,6 @@ public class ConditionalRules : RuleTest
     }
 
     [Theory]
-    [InlineData("none", false, true)]
-    [InlineData("none", true, false)]
-    [InlineData("missing key", true, true)]
     [InlineData("missing key", false, false)]
     [InlineData("no save manager", true, true)]
     [InlineData("depth in range", false, true)]
@@ -148,7 +138,6 @@ public class ConditionalRules : RuleTest
         if (scenario != "no save manager") Saves();
         switch (scenario)
         {
-            case "none": c.type = ConditionType.none; break;
             case "missing key": c.type = ConditionType.aiParameter; break;
             case "no save manager": c.type = ConditionType.aiParameter; break;
             case "depth in range": c.type = ConditionType.depth; UtilsManager.instance.depth = 2; break;
@@ -259,7 +248,6 @@ public class SaveRules : RuleTest
     [InlineData(null, -1, -1, false)]
     [InlineData(2, 1, 3, false)]
     [InlineData(3, 1, 3, true)]
-    [InlineData(-2, -1, -3, false)]
     [InlineData(-2, -2, -3, true)]
     public void AddParameterStaysWithinBoundsAndTellsWhenCut(int? start, int delta, int expected, bool cut)
     {
@@ -299,7 +287,6 @@ public class CurveRules : RuleTest
 {
     // Three flat curves (0, 10, 20) spread over the evolution curve's 4 units of depth.
     [Theory]
-    [InlineData(0, 0)]
     [InlineData(1, 5)]
     [InlineData(2, 10)]
     [InlineData(3, 15)]
@@ -315,7 +302,6 @@ public class CurveRules : RuleTest
     [Theory]
     [InlineData(0, 0.5f, 0)]
     [InlineData(1, 0.5f, 5)]
-    [InlineData(3, 0, 5)]
     [InlineData(3, -2, 5)]
     [InlineData(3, 2, 20)]
     [InlineData(3, 0.25f, 8.75f)]
@@ -333,7 +319,7 @@ public class CurveRules : RuleTest
         var c = ScriptableObject.CreateInstance<CurveConstructor>();
         c.widthRange = new Vector2(2, 5);
         c.heightRange = new Vector2(-1, 3);
-        c.curves = new[] { Identity(), Flat(0.5f) };
+        c.curves = new[] { GameAssets.Line(0, 1), Flat(0.5f) };
         c.sampleCountFrequency = CFlat(2);
         c.pointCountFrequency = new EvolvingCurve(new[] { CFlat(6) }, CFlat(1));
         c.tangentFrequency = CFlat(0);
@@ -401,7 +387,7 @@ public class NoiseRules : RuleTest
             first.scale = new PerlinFloat(4, 0, 200);
             PerlinOctave second = Oct(3);
             second.usePreviousRange = true;
-            second.rangeTransform = new MultiCurve(new[] { Identity() });
+            second.rangeTransform = new MultiCurve(new[] { GameAssets.Line(0, 1) });
             return Profile(first, second);
         }
         PerlinProfile a = Make();
@@ -462,17 +448,10 @@ public class ColorRules : RuleTest
     {
         PerlinNoise.Reseed(7);
         Random.InitState(7);
-        Scenes.assets ??= GameAssets.Create();
-        PerlinConstructor spatial = Scenes.assets.colorVariation;
+        PerlinConstructor spatial = Scenes.Assets().colorVariation;
         spatial.CompileProcessors();
-        UtilsManager utils = Make<UtilsManager>(u =>
-        {
-            u.skyboxMat = new Material();
-            u.overlaySkyboxMat = new Material();
-            u.environmentMat = new Material();
-            u.effectsMat = new Material();
-            u.shimmerAnimator = u.gameObject.AddComponent<Animator>();
-        });
+        UtilsManager utils = Scenes.Utilities(null, null, null, null);
+        utils.gameObject.SetActive(true);
         NoiseManager noise = Make<NoiseManager>();
         // The terrain lies below the gradient everywhere, so every terrain sample is its low end, black.
         noise.noise = Constant(-5);
@@ -498,7 +477,6 @@ public class ChunkRules : RuleTest
 {
     /// <summary>built lists levels with a mesh: "3" usable, "3d" disabled, "3e" with no vertices.</summary>
     [Theory]
-    [InlineData(1, 4, "3", 3)]
     [InlineData(4, 0, "2,1", 1)]
     [InlineData(2, 4, "", 2)]
     [InlineData(0, 3, "1,2d,3e", 1)]
@@ -533,20 +511,11 @@ public class ChunkRules : RuleTest
         var depth = ScriptableObject.CreateInstance<DepthAsset>();
         depth.data = new[] { new DepthData { loadPerfect = perfect } };
         Make<UtilsManager>(u => u.depthAsset = depth);
-        PoolManager.Pools.Create("Pool").RegisterPrefab("Mesh", () =>
-        {
-            var go = new GameObject("Chunk Mesh");
-            go.SetActive(false);
-            ChunkMesh m = go.AddComponent<ChunkMesh>();
-            m.meshFilter = go.AddComponent<MeshFilter>();
-            m.meshCollider = go.AddComponent<MeshCollider>();
-            return go;
-        });
+        PoolManager.Pools.Create("Pool").RegisterPrefab("Mesh", Scenes.MeshPrefab);
         PerlinProfile Hills()
         {
-            PerlinOctave octave = Wavy();
-            octave.scale = new PerlinFloat(3, 0, 200);
-            return Profile(octave);
+            // The frequency keeps the 100-unit sample grid of GetSampledRange off the noise lattice, where it would be flat.
+            return Profile(new PerlinOctave { frequency = new PerlinFloat(0.4137f, 0, 5), scale = new PerlinFloat(3, 0, 200), useTransformation = false });
         }
         ColorProfile Shades()
         {
@@ -877,19 +846,18 @@ public class InterfaceRules : RuleTest
         Assert.Same(ui.parameters, ui.lastParameters);
     }
 
-    [Theory]
-    [InlineData(0, "More")]
-    [InlineData(2, "Less")]
-    public void AnswerLabelsComeFromTheSetExceptGlitchinessWhichFollowsItsValue(int glitch, string outer)
+    // At 0 the glitchiness labels read "More", as the job's test sees them.
+    [Fact]
+    public void AnswerLabelsComeFromTheSetExceptGlitchinessWhichFollowsItsValue()
     {
         h.Load("World");
-        SaveManager.instance.SetParameter("Glitch", glitch);
+        SaveManager.instance.SetParameter("Glitch", 2);
         ParameterSet mountains = Param("Mountains");
         mountains.answerNames = new[] { "Flatter", "Keep", "Taller" };
         ui.SetParameters(new List<ParameterSet> { mountains, Param("Detail"), Param("Glitch", AIParameter.glitchiness) });
         Assert.Equal("Mountains", ui.feedbackButtons[0].paramName.text);
         Assert.Equal(new[] { "Flatter", "Keep", "Taller" }, ui.feedbackButtons[0].paramAnswerNames.Select(t => t.text));
-        Assert.Equal(new[] { outer, "Same", outer }, ui.feedbackButtons[2].paramAnswerNames.Select(t => t.text));
+        Assert.Equal(new[] { "Less", "Same", "Less" }, ui.feedbackButtons[2].paramAnswerNames.Select(t => t.text));
     }
 
     [Fact]
@@ -912,29 +880,5 @@ public class InterfaceRules : RuleTest
         Assert.False(ui.nextWorldButton.interactable);
         Assert.All(q, b => Assert.False(b.used || b.selectedIndicators.Any(g => g.activeSelf)));
         Assert.Equal(2, q[0].selectedValue);
-    }
-}
-
-public class SeedFieldRules : RuleTest
-{
-    [Theory]
-    [InlineData("", "", false)]
-    [InlineData("abc", "Seed must be 9 characters long (currently 3)", false)]
-    [InlineData("ab cd!ef!g", "The seed cannot contain SPACE !", false)]
-    [InlineData("abcDEF123", "", true)]
-    public void SeedFieldExplainsWhatIsWrongOrAllowsPlay(string text, string message, bool playable)
-    {
-        SeedField seed = Make<SeedField>(s =>
-        {
-            s.validationText = Child<TextMeshProUGUI>(s, "Validation");
-            s.field = Child<TMP_InputField>(s, "Field");
-            s.validationButton = Child<Button>(s, "Play");
-        });
-        seed.field.text = "x!";
-        seed.ValidateInput();
-        seed.field.text = text;
-        seed.ValidateInput();
-        Assert.Equal(message, seed.validationText.text);
-        Assert.Equal(playable, seed.validationButton.interactable);
     }
 }

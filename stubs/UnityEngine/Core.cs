@@ -26,13 +26,6 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Object o ? this == o : other is null && destroyed;
         public override int GetHashCode() => base.GetHashCode();
 
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            T[] all = FindObjectsOfType<T>();
-            return all.Length > 0 ? all[0] : null;
-        }
-
         // Components of active GameObjects; behaviours only when enabled.
         public static T[] FindObjectsOfType<T>() where T : Object
         {
@@ -53,8 +46,6 @@ namespace UnityEngine
         bool active = true;
 
         public Transform transform { get; }
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name)
         {
@@ -115,7 +106,11 @@ namespace UnityEngine
             return default;
         }
 
-        public T GetComponentInChildren<T>() => activeInHierarchy ? FindInChildren<T>(this) : default;
+        public T GetComponentInChildren<T>()
+        {
+            T[] found = GetComponentsInChildren<T>();
+            return found.Length > 0 ? found[0] : default;
+        }
 
         // The object itself and its children, depth first, skipping inactive ones.
         public T[] GetComponentsInChildren<T>()
@@ -123,19 +118,6 @@ namespace UnityEngine
             var found = new List<T>();
             if (activeInHierarchy) CollectInChildren(this, found);
             return found.ToArray();
-        }
-
-        static T FindInChildren<T>(GameObject go)
-        {
-            foreach (Component c in go.components)
-                if (c is T t) return t;
-            foreach (Transform child in go.transform.children)
-            {
-                if (!child.gameObject.active) continue;
-                T found = FindInChildren<T>(child.gameObject);
-                if (found != null) return found;
-            }
-            return default;
         }
 
         static void CollectInChildren<T>(GameObject go, List<T> found)
@@ -174,7 +156,6 @@ namespace UnityEngine
                 if (this is MonoBehaviour mb) mb.SyncEnabled();
             }
         }
-
     }
 
     public class MonoBehaviour : Behaviour

@@ -58,12 +58,9 @@ namespace UnityEngine
             return parentRef is null ? p : parentRef.TransformPoint(p);
         }
 
-        public void LookAt(Transform target, Vector3 worldUp) => Look(target.position, worldUp);
-        public void LookAt(Vector3 worldPosition) => Look(worldPosition, Vector3.up);
-
-        void Look(Vector3 target, Vector3 worldUp)
+        public void LookAt(Transform target, Vector3 worldUp)
         {
-            Vector3 d = target - position;
+            Vector3 d = target.position - position;
             if (d.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(d, worldUp);
         }
 

@@ -17,8 +17,6 @@ namespace UnityEngine
         public float outWeight { get; set; }
         public WeightedMode weightedMode { get; set; }
 
-        public Keyframe(float time, float value) : this(time, value, 0, 0) { }
-
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
             this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
@@ -43,7 +41,6 @@ namespace UnityEngine
     public sealed class AnimationCurve
     {
         volatile Keyframe[] sorted = new Keyframe[0];
-        readonly object gate = new object();
 
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
@@ -56,11 +53,9 @@ namespace UnityEngine
                 int n = 0;
                 for (int i = 0; i < byTime.Length; i++)
                     if (n == 0 || byTime[i].time != byTime[n - 1].time) byTime[n++] = byTime[i];
-                lock (gate) sorted = byTime.Take(n).ToArray();
+                sorted = byTime.Take(n).ToArray();
             }
         }
-
-        public int length => sorted.Length;
 
         public float Evaluate(float time)
         {

@@ -17,8 +17,9 @@ namespace UnityEngine
         // At the start of each Step: the held keys plus this Step's taps are down.
         internal static void NextFrame()
         {
-            previous = current;
-            current = new HashSet<KeyCode>(held);
+            (previous, current) = (current, previous);
+            current.Clear();
+            current.UnionWith(held);
             current.UnionWith(taps);
             taps.Clear();
         }

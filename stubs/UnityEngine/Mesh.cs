@@ -6,18 +6,18 @@ namespace UnityEngine
     public sealed class Mesh : Object
     {
         internal Vector3[] verts = new Vector3[0];
-        internal List<int[]> submeshes = new List<int[]> { new int[0] };
+        internal readonly List<int[]> submeshes = new List<int[]> { new int[0] };
         internal int version;
         Vector3[] norms = new Vector3[0];
         Color[] cols = new Color[0];
         readonly Dictionary<int, List<Vector2>> uvs = new Dictionary<int, List<Vector2>>();
 
-        public Vector3[] vertices { get => (Vector3[])verts.Clone(); set => SetVertices(value); }
-        public Vector3[] normals { get => (Vector3[])norms.Clone(); set => norms = (Vector3[])value.Clone(); }
+        public Vector3[] vertices => (Vector3[])verts.Clone();
+        public Vector3[] normals => (Vector3[])norms.Clone();
         // Empty until SetColors.
-        public Color[] colors { get => (Color[])cols.Clone(); set => SetColors(value); }
+        public Color[] colors => (Color[])cols.Clone();
 
-        // All submeshes, one after the other; setting it makes a single submesh.
+        // All submeshes, one after the other.
         public int[] triangles
         {
             get
@@ -25,11 +25,6 @@ namespace UnityEngine
                 var all = new List<int>();
                 foreach (int[] s in submeshes) all.AddRange(s);
                 return all.ToArray();
-            }
-            set
-            {
-                submeshes = new List<int[]> { (int[])value.Clone() };
-                version++;
             }
         }
 
@@ -69,33 +64,14 @@ namespace UnityEngine
             for (int i = 0; i < sum.Length; i++) sum[i] = sum[i].normalized;
             norms = sum;
         }
-
-        internal Mesh Copy()
-        {
-            var m = new Mesh { name = name + " Instance", verts = verts, norms = norms, cols = cols, submeshes = new List<int[]>(submeshes) };
-            foreach (KeyValuePair<int, List<Vector2>> uv in uvs) m.uvs[uv.Key] = new List<Vector2>(uv.Value);
-            return m;
-        }
     }
 
     public sealed class MeshFilter : Component
     {
-        Mesh shared;
-        bool own;
+        Mesh assigned;
 
-        public Mesh sharedMesh { get => shared; set { shared = value; own = false; } }
-
-        // The filter's own instance: a copy of a shared mesh (or a new mesh) made at the first read, then the same
-        // object on every read. A mesh assigned here is used as it is.
-        public Mesh mesh
-        {
-            get
-            {
-                if (shared is null || shared.destroyed) { shared = new Mesh(); own = true; }
-                else if (!own) { shared = shared.Copy(); own = true; }
-                return shared;
-            }
-            set { shared = value; own = true; }
-        }
+        // The mesh assigned here, used as it is, or else a new mesh made at the first read; the same object on
+        // every read.
+        public Mesh mesh { get => assigned ??= new Mesh(); set => assigned = value; }
     }
 }

@@ -11,38 +11,42 @@ namespace UnityEngine
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
+        // Reused by each step.
+        static readonly List<Rigidbody> bodies = new List<Rigidbody>();
+        static readonly List<MeshCollider> colliders = new List<MeshCollider>();
+        static readonly List<(Rigidbody, Collision)> hits = new List<(Rigidbody, Collision)>();
+
         // One fixed step: each active Rigidbody moves by its velocity under gravity; one that would pass through
         // the surface of an active MeshCollider below it stops there, loses its downward speed, and its object
         // and active children get OnCollisionStay with the contact.
         internal static void Simulate(float dt)
         {
-            var bodies = new List<Rigidbody>();
-            var colliders = new List<MeshCollider>();
-            foreach (GameObject go in Loop.objects.ToArray())
+            bodies.Clear();
+            colliders.Clear();
+            hits.Clear();
+            foreach (GameObject go in Loop.objects)
             {
                 if (go.destroyed || !go.activeInHierarchy) continue;
                 foreach (Component c in go.components)
                 {
                     if (c is Rigidbody rb) bodies.Add(rb);
-                    else if (c is MeshCollider mc && mc.enabled && !(mc.sharedMesh is null) && !mc.sharedMesh.destroyed) colliders.Add(mc);
+                    else if (c is MeshCollider mc && !(mc.sharedMesh is null)) colliders.Add(mc);
                 }
             }
 
-            var hits = new List<(Rigidbody, Collision)>();
             foreach (Rigidbody body in bodies)
             {
                 Vector3 v = body.velocity + gravity * dt;
                 Vector3 from = body.transform.position;
                 Vector3 to = from + v * dt;
                 float ground = float.NegativeInfinity;
-                Vector3 normal = Vector3.up;
                 foreach (MeshCollider mc in colliders)
-                    if (!IsInside(mc.transform, body.transform)) mc.Surface(to.x, to.z, from.y + climb, ref ground, ref normal);
+                    if (!IsInside(mc.transform, body.transform)) mc.Surface(to.x, to.z, from.y + climb, ref ground);
                 if (to.y <= ground + touch)
                 {
                     if (to.y < ground) to.y = ground;
                     if (v.y < 0f) v.y = 0f;
-                    hits.Add((body, new Collision(new ContactPoint(new Vector3(to.x, ground, to.z), normal))));
+                    hits.Add((body, new Collision(new ContactPoint(new Vector3(to.x, ground, to.z)))));
                 }
                 body.velocity = v;
                 body.transform.position = to;
@@ -73,10 +77,7 @@ namespace UnityEngine
         public Vector3 velocity { get; set; }
     }
 
-    public class Collider : Component
-    {
-        public bool enabled { get; set; } = true;
-    }
+    public class Collider : Component { }
 
     public class MeshCollider : Collider
     {
@@ -91,7 +92,7 @@ namespace UnityEngine
         float minX, maxX, minZ, maxZ;
 
         // Raises ground to the highest point of this mesh's surface at (x, z) that is not above maxY.
-        internal void Surface(float x, float z, float maxY, ref float ground, ref Vector3 normal)
+        internal void Surface(float x, float z, float maxY, ref float ground)
         {
             Build();
             if (x < minX || x > maxX || z < minZ || z > maxZ) return;
@@ -110,8 +111,6 @@ namespace UnityEngine
                     float h = l1 * a.y + l2 * b.y + l3 * c.y;
                     if (h > maxY || h <= ground) continue;
                     ground = h;
-                    normal = Vector3.Cross(b - a, c - a).normalized;
-                    if (normal.y < 0f) normal = -normal;
                 }
         }
 
@@ -155,14 +154,9 @@ namespace UnityEngine
 
     public struct ContactPoint
     {
-        internal ContactPoint(Vector3 point, Vector3 normal)
-        {
-            this.point = point;
-            this.normal = normal;
-        }
+        internal ContactPoint(Vector3 point) { this.point = point; }
 
         public Vector3 point { get; }
-        public Vector3 normal { get; }
     }
 
     public class PhysicMaterial : Object

@@ -15,7 +15,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
-        public static float time => (float)timeD;
         public static float unscaledTime => (float)unscaledTimeD;
         public static int frameCount { get; internal set; }
     }
@@ -172,7 +171,8 @@ namespace UnityEngine
         }
     }
 
-    // The engine's bookkeeping: live objects, behaviours, routines, and message dispatch.
+    // The engine's bookkeeping: live objects, behaviours, routines, and message dispatch. Between Compacts the lists
+    // only grow, so a loop up to the count at its start goes over a snapshot of them.
     static class Loop
     {
         internal static readonly List<GameObject> objects = new List<GameObject>();
@@ -214,15 +214,19 @@ namespace UnityEngine
         // Calls the message on every started, enabled behaviour of an active object (a snapshot, so new ones wait).
         internal static void Broadcast(string name)
         {
-            foreach (MonoBehaviour b in behaviours.ToArray())
+            for (int i = 0, n = behaviours.Count; i < n; i++)
+            {
+                MonoBehaviour b = behaviours[i];
                 if (b.started && !b.destroyed && b.enabled && b.gameObject.activeInHierarchy) Send(b, name);
+            }
         }
 
         // Start runs once, before a behaviour's first update, when it is enabled on an active object.
         internal static void RunStarts()
         {
-            foreach (MonoBehaviour b in behaviours.ToArray())
+            for (int i = 0, n = behaviours.Count; i < n; i++)
             {
+                MonoBehaviour b = behaviours[i];
                 if (b.started || !b.awoken || b.destroyed || !b.enabled || !b.gameObject.activeInHierarchy) continue;
                 b.started = true;
                 Send(b, "Start");
@@ -311,13 +315,12 @@ namespace UnityEngine
         // Resumes the routines whose wait is over. endOfFrame: only those waiting for WaitForEndOfFrame.
         internal static void RunCoroutines(bool endOfFrame)
         {
-            foreach (Coroutine c in routines.ToArray())
+            for (int i = 0, n = routines.Count; i < n; i++)
             {
-                if (c.done) continue;
-                if ((c.wait is WaitForEndOfFrame) != endOfFrame) continue;
-                bool ready = c.wait is Coroutine child ? child.done
-                    : Time.frameCount > c.waitFrame && (!(c.wait is WaitForSeconds) || Time.timeD >= c.waitUntil);
-                if (endOfFrame) ready = true;
+                Coroutine c = routines[i];
+                if (c.done || (c.wait is WaitForEndOfFrame) != endOfFrame) continue;
+                bool ready = endOfFrame || (c.wait is Coroutine child ? child.done
+                    : Time.frameCount > c.waitFrame && (!(c.wait is WaitForSeconds) || Time.timeD >= c.waitUntil));
                 if (ready) Run(c);
             }
         }

@@ -41,13 +41,7 @@ namespace UnityEngine
         public float intensity { get; set; } = 1;
     }
 
-    public class Camera : Behaviour
-    {
-        /// <summary>
-        /// The first enabled camera of an active object, or null.
-        /// </summary>
-        public static Camera main => FindObjectOfType<Camera>();
-    }
+    public class Camera : Behaviour { }
 
     public enum CursorLockMode { None, Locked, Confined }
 
@@ -173,18 +167,15 @@ namespace UnityEngine
     {
         readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         readonly Dictionary<string, int> ints = new Dictionary<string, int>();
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1;
 
         public void SetBool(string name, bool value) => bools[name] = value;
         public void SetInteger(string name, int value) => ints[name] = value;
-        public void SetFloat(string name, float value) => floats[name] = value;
         public void SetTrigger(string name) => bools[name] = true;
         public void ResetTrigger(string name) => bools[name] = false;
         public bool GetBool(string name) => bools.TryGetValue(name, out bool b) && b;
         public int GetInteger(string name) => ints.TryGetValue(name, out int i) ? i : 0;
-        public float GetFloat(string name) => floats.TryGetValue(name, out float f) ? f : 0;
     }
 }
