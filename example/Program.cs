@@ -48,6 +48,11 @@ public static class Program
                 case "press": if (Enum.TryParse(rest, true, out key)) EngineHost.Tap(key); else Console.WriteLine("no key " + rest); break;
                 case "hold": if (Enum.TryParse(rest, true, out key)) EngineHost.Press(key); else Console.WriteLine("no key " + rest); break;
                 case "release": if (Enum.TryParse(rest, true, out key)) EngineHost.Release(key); else Console.WriteLine("no key " + rest); break;
+                case "mouse":
+                    string[] motion = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (motion.Length == 2 && float.TryParse(motion[0], out float dx) && float.TryParse(motion[1], out float dy)) EngineHost.MoveMouse(dx, dy);
+                    else Console.WriteLine("mouse DX DY");
+                    break;
                 case "click": Click(rest); break;
                 case "slide":
                     int last = rest.LastIndexOf(' ');
@@ -62,7 +67,7 @@ public static class Program
                     break;
                 case "show": Show(); break;
                 case "quit": return;
-                default: Console.WriteLine("commands: frames N, press KEY, hold KEY, release KEY, click NAME, slide NAME VALUE, type NAME TEXT, show, quit"); break;
+                default: Console.WriteLine("commands: frames N, press KEY, hold KEY, release KEY, mouse DX DY, click NAME, slide NAME VALUE, type NAME TEXT, show, quit"); break;
             }
         }
     }
@@ -158,6 +163,11 @@ public static class Program
             PlayerController p = PlayerController.instance;
             Console.WriteLine("player: at " + p.transform.position + ", speed " + F(p.rb.velocity.magnitude) + (p.onGround ? ", on ground" : ", in the air")
                 + (p.canControl ? "" : ", no control"));
+        }
+        if (Utils.mainCamera != null)
+        {
+            Vector3 view = Utils.mainCamera.transform.eulerAngles;
+            Console.WriteLine("view: yaw " + F(view.y) + ", pitch " + F(view.x > 180 ? view.x - 360 : view.x));
         }
         Console.WriteLine("playing: " + string.Join(", ", Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying && s.volume > 0.005f).Select(s => s.name + " '" + s.clip.name + "' vol " + F(s.volume))));
         if (UtilsManager.instance != null)

@@ -114,6 +114,7 @@ public static class Scenes
 
         EventSystem events = Root("EventSystem").AddComponent<EventSystem>();
         Camera camera = Root("Main Camera").AddComponent<Camera>();
+        camera.gameObject.AddComponent<CinemachineBrain>();
 
         // Sky and lights: the colour constructor turns the light container and the key light.
         GameObject lightContainer = Root("Light Container");
@@ -159,7 +160,7 @@ public static class Scenes
         noise.spawnHeight = 2;
 
         AudioManager audio = Audio(a);
-        PlayerController player = Player(a, camera, out GameObject playerCamera);
+        PlayerController player = Player(a, camera);
 
         // The screens. The loading screen (the AI talking and the loading bar) is up while a world loads,
         // the HUD while the player walks; Transition switches between them.
@@ -232,7 +233,7 @@ public static class Scenes
 
         // Each Awake finds the managers it reads already awake: UtilsManager, SaveManager, NoiseManager, the
         // camera before the player, the screens before the interface and the dialogue, the settings last.
-        Activate(events, camera, utils, lightContainer, sky, save, global, global.target, noise, audio, playerCamera, player,
+        Activate(events, camera, utils, lightContainer, sky, save, global, global.target, noise, audio, player,
             loadingScreen, cover, transition, pauseMenu, ui, mainAI, dialogue.camera1, dialogue.camera2, dialogue, settings);
     }
 
@@ -315,15 +316,16 @@ public static class Scenes
         return controller;
     }
 
-    static PlayerController Player(GameAssets a, Camera camera, out GameObject cameraObject)
+    static PlayerController Player(GameAssets a, Camera camera)
     {
-        // The virtual camera with its POV and noise stages; PlayerController's Awake finds them.
-        cameraObject = Root("Player Camera");
+        GameObject go = Root("Player");
+        // The virtual camera with its POV and noise stages rides with the player at head height; PlayerController's
+        // Awake finds them.
+        GameObject cameraObject = Child(go, "Player Camera");
+        cameraObject.transform.localPosition = new Vector3(0, 1.6f, 0);
         CinemachineVirtualCamera vcam = cameraObject.AddComponent<CinemachineVirtualCamera>();
         cameraObject.AddComponent<CinemachinePOV>();
         cameraObject.AddComponent<CinemachineBasicMultiChannelPerlin>();
-
-        GameObject go = Root("Player");
         PlayerController player = go.AddComponent<PlayerController>();
         player.rb = go.AddComponent<Rigidbody>();
         // Physics delivers the contacts to the body's children too; the checker sits a little above the feet.

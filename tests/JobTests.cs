@@ -448,9 +448,14 @@ public class JobTests
         Assert.True(h.EnterWorld(3000, () => { if (LoadingBar.instance.loadState == LoadState.generating) spawn = p.transform.position; }));
         Assert.True(h.StepUntil(() => p.onGround, 300));
         Vector3 start = p.transform.position;
+        // The mouse turns the view a quarter to the right (30 degrees a frame at the default sensitivity), and W
+        // walks where the view looks.
+        for (int i = 0; i < 3; i++) { EngineHost.MoveMouse(12, 0); h.Frames(1); }
+        Assert.Equal(90, Utils.mainCamera.transform.eulerAngles.y, 1);
         EngineHost.Press(KeyCode.W);
         h.Frames(30);
-        Assert.InRange(Flat(p.rb.velocity), 5f, 6.5f);
+        Assert.InRange(p.rb.velocity.x, 5f, 6.5f);
+        Assert.InRange(p.rb.velocity.z, -0.1f, 0.1f);
         EngineHost.Press(KeyCode.LeftControl);
         h.Frames(30);
         Assert.True(p.isRunning);
@@ -550,9 +555,9 @@ public class JobTests
         Assert.True(h.StepUntil(visible, 60));
         Assert.Equal("Move the mouse to look around", hint.text);
         h.Seconds(1);
-        // The mouse turns the view.
-        PlayerController.instance.SetLookingAngle(PlayerController.instance.pov.m_HorizontalAxis.Value + 50, PlayerController.instance.pov.m_VerticalAxis.Value);
-        h.Frames(2);
+        // The mouse turns the view by more than 40 degrees.
+        for (int i = 0; i < 4; i++) { EngineHost.MoveMouse(5, 0); h.Frames(1); }
+        h.Frames(1);
         Assert.False(visible());
         h.Seconds(14);
         Assert.False(visible());

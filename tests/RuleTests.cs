@@ -882,3 +882,34 @@ public class InterfaceRules : RuleTest
         Assert.Equal(2, q[0].selectedValue);
     }
 }
+
+public class PlayerRules : RuleTest
+{
+    [Fact]
+    public void SensitivityScalesTheMouseTurnAndInvertYFlipsTheTilt()
+    {
+        h.Load("World");
+        Assert.True(h.EnterWorld());
+        SettingsManager settings = SettingsManager.instance;
+        // The yaw and pitch of the view after one frame of mouse motion from a level view.
+        Vector2 Look(float dx, float dy)
+        {
+            PlayerController.instance.SetLookingAngle(0, 0);
+            EngineHost.MoveMouse(dx, dy);
+            h.Frames(1);
+            Vector3 view = Utils.mainCamera.transform.eulerAngles;
+            return new Vector2(view.y > 180 ? view.y - 360 : view.y, view.x > 180 ? view.x - 360 : view.x);
+        }
+
+        Vector2 half = Look(2, 3);
+        Assert.True(half.x > 0 && half.y < 0, "right turns right and up looks up: " + half);
+        settings.sensitivitySlider.value = 100;
+        Vector2 full = Look(2, 3);
+        Assert.Equal(2 * half.x, full.x, 3);
+        Assert.Equal(2 * half.y, full.y, 3);
+        settings.invertYSlider.value = 1;
+        Vector2 inverted = Look(2, 3);
+        Assert.Equal(full.x, inverted.x, 3);
+        Assert.Equal(-full.y, inverted.y, 3);
+    }
+}

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): Input with keys, virtual buttons and axes, fed by EngineHost.
+// Stand-in for the Unity engine (UnityEngine): Input with keys, virtual buttons, axes and the mouse's motion, fed by EngineHost.
 using System;
 using System.Collections.Generic;
 
@@ -8,6 +8,9 @@ namespace UnityEngine
     {
         internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), taps = new HashSet<KeyCode>();
         static HashSet<KeyCode> current = new HashSet<KeyCode>(), previous = new HashSet<KeyCode>();
+        // The mouse's motion for the next Step, and in the current one.
+        internal static Vector2 nextMouse;
+        static Vector2 mouse;
 
         static readonly Dictionary<string, KeyCode> buttons = new Dictionary<string, KeyCode>
         {
@@ -22,6 +25,8 @@ namespace UnityEngine
             current.UnionWith(held);
             current.UnionWith(taps);
             taps.Clear();
+            mouse = nextMouse;
+            nextMouse = Vector2.zero;
         }
 
         internal static void Clear()
@@ -30,6 +35,7 @@ namespace UnityEngine
             taps.Clear();
             current.Clear();
             previous.Clear();
+            mouse = nextMouse = Vector2.zero;
         }
 
         public static bool anyKeyDown
@@ -48,7 +54,7 @@ namespace UnityEngine
         public static bool GetButton(string buttonName) => GetKey(Button(buttonName));
         public static bool GetButtonDown(string buttonName) => GetKeyDown(Button(buttonName));
 
-        // Keyboard axes without smoothing: -1, 0 or 1.
+        // Keyboard axes without smoothing: -1, 0 or 1. The mouse axes: its motion in this frame.
         public static float GetAxis(string axisName) => GetAxisRaw(axisName);
 
         public static float GetAxisRaw(string axisName)
@@ -57,6 +63,8 @@ namespace UnityEngine
             {
                 case "Horizontal": return (GetKey(KeyCode.D) ? 1f : 0f) - (GetKey(KeyCode.A) ? 1f : 0f);
                 case "Vertical": return (GetKey(KeyCode.W) ? 1f : 0f) - (GetKey(KeyCode.S) ? 1f : 0f);
+                case "Mouse X": return mouse.x;
+                case "Mouse Y": return mouse.y;
                 default: throw new ArgumentException("Input Axis " + axisName + " is not setup.");
             }
         }

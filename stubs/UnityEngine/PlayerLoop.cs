@@ -106,7 +106,7 @@ namespace UnityEngine
         }
 
         // One frame: fixed steps (FixedUpdate, then physics) for the scaled time, Update, coroutines, LateUpdate,
-        // then a SceneManager.LoadScene called during the frame.
+        // Cinemachine's brains, then a SceneManager.LoadScene called during the frame.
         public static void Step(float dt = 1f / 60f)
         {
             Loop.inStep = true;
@@ -136,6 +136,7 @@ namespace UnityEngine
                 Loop.RunCoroutines(false);
                 Loop.RunStarts();
                 Loop.Broadcast("LateUpdate");
+                Cinemachine.CinemachineBrain.UpdateAll();
                 Loop.RunCoroutines(true);
             }
             finally
@@ -151,6 +152,8 @@ namespace UnityEngine
         public static void Release(KeyCode key) => Input.held.Remove(key);
         // Down for the next Step only.
         public static void Tap(KeyCode key) => Input.taps.Add(key);
+        // Moves the mouse by dx, dy in the next Step.
+        public static void MoveMouse(float dx, float dy) => Input.nextMouse += new Vector2(dx, dy);
 
         // For tests: destroys everything, forgets keys and scenes, and restarts time and gravity.
         public static void Reset()
