@@ -205,10 +205,11 @@ public class AudioManager : MonoBehaviour
         {
             for (int c = 0; c < sfxControllers.Length; c++)
             {
-                // Every idle controller plays each set in the block.
+                // Each set in the block plays on the first idle controller.
                 if (!sfxControllers[c].IsPlaying())
                 {
                     sfxControllers[c].PlayAudioSet(block.audioSets[i], volumeMod, pitchMod);
+                    break;
                 }
             }
         }

@@ -143,6 +143,8 @@ public class Chunk : MonoBehaviour
     public void RegenerateMesh()
     {
         PerlinNoise.Reseed();
+        // The build lowers the count when it finishes, as a streamed one does.
+        NoiseManager.instance.asyncOperations++;
         StartCoroutine(GenerateMesh(qualities.Length - 1, false));
     }
 
@@ -218,7 +220,7 @@ public class Chunk : MonoBehaviour
         {
             this.StartCoroutineAsync(GenerateMesh(currentQuality + 1, instant));
             // GenerateMesh lowers this count again when it finishes, but only if instant is false.
-            NoiseManager.instance.asyncOperations++;
+            if (!instant) NoiseManager.instance.asyncOperations++;
 
             return 2;
         }

@@ -271,22 +271,21 @@ public class MultiCurve
             {
                 int num = curves.Length;
 
-                if(perlinPosition >= num - 1)
+                if(perlinPosition >= 1)
                 {
                     return curves[num - 1].Evaluate(pos);
                 }
 
-                // The noise position is multiplied by the curve count, so the input is expected to
-                // lie between 0 and 1. Values of 1 or more were already handled by the earlier
-                // check against num - 1.
-                float progPos = perlinPosition * num;
+                // The noise position is multiplied by the number of gaps between curves, so the
+                // input is expected to lie between 0 and 1. Values of 1 or more were already
+                // handled by the earlier check.
+                float progPos = perlinPosition * (num - 1);
 
                 int intProgPos = Utils.FloorToInt(progPos);
 
                 if(intProgPos >= num - 1)
                 {
-                    // This keeps intProgPos + 1 inside the array; the last segment extrapolates
-                    // past t = 1.
+                    // This keeps intProgPos + 1 inside the array.
                     intProgPos = num - 2;
                 }
                 //Note - Never useful, as the flow of perlinPosition passing linearly from 0 to 1 will never give an intProgPos of -1

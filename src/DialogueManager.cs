@@ -294,8 +294,8 @@ public class DialogueManager : MonoBehaviour
                 }
             }
 
-            // Strips the 7-character "<intro>" tag before the intro is picked, so the rest of the
-            // sequence still runs even when the picked dialogue has no text.
+            // Strips the 7-character "<intro>" tag before the intro is picked; the rest of the
+            // sequence runs when the intro ends, or at once when the picked dialogue has no text.
             runningSequence = sequence.Substring(7,sequence.Length-7);
         
             Dialogue picked;
@@ -309,9 +309,11 @@ public class DialogueManager : MonoBehaviour
             }
 
 
-            // If nothing has text, no conversation starts here.
+            // If nothing has text, the rest of the sequence runs at once.
             if (HasText(picked)) {
                 StartConversation(picked); // We got something, so use it!
+            } else {
+                RunConversationSequence(runningSequence);
             }
         } else {
             // Okay, this shouldn't be activated, because these WEREN'T supposed to be here
@@ -592,11 +594,12 @@ public class DialogueSet {
                 Debug.LogError("Couldn't find a suitable dialogue option...");
                 break;
             case DialogueSetMode.ordered: // Does this in order.
-                // Returns the first option whose flag is unset; when all are set, the flags are
-                // cleared and the first option is returned.
+                // Returns the first option whose flag is unset and marks it; when all are set, the
+                // flags are cleared and the pick starts over from the first option.
                 for (int i = 0; i < dialogueOptions.Length; i++)
                 {
                     if (!GetParameter(dialogueOptions[i].name)) {
+                        SetParameter(dialogueOptions[i].name, true);
                         return dialogueOptions[i];
                     }
                 }
@@ -607,7 +610,7 @@ public class DialogueSet {
                     SetParameter(dialogueOptions[i].name, false);
                 }
 
-                return dialogueOptions[0];
+                return PickDialogue();
             default:
                 break;
         }

@@ -29,7 +29,7 @@ public class FeedbackButton : MonoBehaviour
             }
         }
 
-        animator.SetBool("Show Text", show ? true : true);
+        animator.SetBool("Show Text", show);
     }
 
     /// <summary>

@@ -11,20 +11,23 @@ public class FlipFaces : MonoBehaviour
 
     /// <summary>
     /// Swapping the first two indices of each triangle reverses its winding, so faces point the
-    /// other way. It works on submesh 0 only.
+    /// other way. Each submesh keeps its own triangles.
     /// </summary>
     public void Flip()
     {
         // filter.mesh gives this renderer its own copy, so shared mesh assets stay unchanged.
         Mesh mesh = filter.mesh;
-        int[] triangles = mesh.triangles;
-        for (int i = 0; i < triangles.Length; i += 3)
+        for (int s = 0; s < mesh.subMeshCount; s++)
         {
-            int temp = triangles[i + 0];
-            triangles[i + 0] = triangles[i + 1];
-            triangles[i + 1] = temp;
+            int[] triangles = mesh.GetTriangles(s);
+            for (int i = 0; i < triangles.Length; i += 3)
+            {
+                int temp = triangles[i + 0];
+                triangles[i + 0] = triangles[i + 1];
+                triangles[i + 1] = temp;
+            }
+            mesh.SetTriangles(triangles, s);
         }
-        mesh.SetTriangles(triangles, 0);
         mesh.RecalculateNormals();
     }
 }

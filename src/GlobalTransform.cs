@@ -28,7 +28,7 @@ public class GlobalTransform : MonoBehaviour
     public static void SetTargetPosition(Vector3 position)
     {
        // The target is placed relative to this object's position.
-       instance.target.position = position - instance.transform.position;
+       instance.target.position = position + instance.transform.position;
     }
 
     public Vector3 RoundVector(Vector3 pos)

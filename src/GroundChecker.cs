@@ -28,7 +28,8 @@ public class GroundChecker : MonoBehaviour
 
     private void OnCollisionStay(Collision collision)
     {
-        if (timeSinceGrounded > 0f)
+        // Checked again in each physics step, as several can run in one frame.
+        if (timeSinceGrounded > 0f || framesSinceGrounded > 0)
         {
             for (int i = 0; i < collision.contactCount; i++)
             {

@@ -105,7 +105,7 @@ public class LoadingBar : MonoBehaviour
         for (int i = 0; i< pos.Length; i++)
         {
             if (i < pos.Length - 1) pos[i] = new Vector3(positions[i].x, positions[i].y, 0);
-            else pos[i] = Vector3.Lerp(pos[i - 1], new Vector3(positions[i].x, positions[i].y, 0), (progress - ((1 / (quality - 1) * i))) * (quality - 1));
+            else pos[i] = Vector3.Lerp(pos[i - 1], new Vector3(positions[i].x, positions[i].y, 0), (progress - ((1f / (quality - 1) * (i - 1)))) * (quality - 1));
         }
         line.positionCount = pos.Length;
         line.SetPositions(pos);

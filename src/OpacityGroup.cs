@@ -28,8 +28,8 @@ public class OpacityGroup : MonoBehaviour
     }
     
     /// <summary>
-    /// -1 is outside the 0–1 range, so the next Update reapplies. Neither animator branch fires
-    /// from -1.
+    /// -1 is outside the 0–1 range, so the next Update reapplies, and either animator branch can
+    /// fire from it.
     /// </summary>
     private void OnEnable() {lastOpacity = -1;}
 
@@ -85,8 +85,11 @@ public class OpacityGroup : MonoBehaviour
         {
             Color c = lineRenderers[i].startColor;
             c.a = initialOpacities[lineRenderers[i].gameObject] * opacity;
-            // Both ends take the start alpha.
-            lineRenderers[i].startColor = lineRenderers[i].endColor = c;
+            // Both ends take the start alpha; each keeps its own colour.
+            Color e = lineRenderers[i].endColor;
+            e.a = c.a;
+            lineRenderers[i].startColor = c;
+            lineRenderers[i].endColor = e;
         }
 
         for(int i = 0; i < particleSystems.Length; i++)
@@ -107,10 +110,10 @@ public class OpacityGroup : MonoBehaviour
         }
 
         // Animators stop at exactly zero and restart when opacity leaves zero.
-        if(lastOpacity == 0 && opacity > 0)
+        if(lastOpacity <= 0 && opacity > 0)
             for(int i = 0; i < animators.Length; i++)
                 animators[i].enabled = true;
-        else if(opacity == 0 && lastOpacity > 0)
+        else if(opacity == 0 && lastOpacity != 0)
             for(int i = 0; i < animators.Length; i++)
                 animators[i].enabled = false;
 

@@ -44,8 +44,8 @@ public class PerlinConstructor : ScriptableObject
     /// </summary>
     public IEnumerator GenerateProfile(int depth, Action<PerlinProfile> result, float scaleMod = 1)
     {
-        // Recursion cap: at depth 10 the callback gets null, so a nested field built at depth 9
-        // ends up with usePerlin set and a null perlin.
+        // Recursion cap: at depth 10 the callback gets null, so fields from depth 9 on take a
+        // fixed value instead of nested noise.
         if (depth >= 10)
         {
             result(null);
@@ -138,10 +138,14 @@ public class PerlinConstructor : ScriptableObject
                 }
             }
         }
-        // Fewer selected constructors than octaveCount is only logged; the loop below still
-        // indexes selectedConstructors up to octaveCount.
+        // Fewer selected constructors than octaveCount is logged, and the profile gets only the
+        // octaves that were chosen.
         if (selectedConstructors.Count < octaveCount)
+        {
             Debug.LogError("There isn't enough octaves! Depth " + depth + " in " + name + ". " + selectedConstructors.Count + " octaves chosen and " + octaveCount + " required! There's " + finalConstructors.Length + " octave constructors...");
+            octaveCount = selectedConstructors.Count;
+            perlinOctaves = new PerlinOctave[octaveCount];
+        }
         // Shifts the shared TriangleConstructor position by a random offset, clamped to 0 to 1,
         // and uses it for every octave of this profile.
         float curveTypePosition = Mathf.Clamp01(TriangleConstructor.curveTypePosition + curveTypePositionOffsetFrequency.Evaluate(UnityEngine.Random.Range(0f,1f)));
@@ -350,7 +354,7 @@ public class PerlinConstructor : ScriptableObject
     {
         // The chance of using nested noise is the field's own chance times a per-asset modifier
         // sampled by depth.
-        bool usePerlin = UnityEngine.Random.Range(0f, 1f) < perlin.chancePerlin.SampleFloat(depth) * octavePerlinChanceMod.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f));
+        bool usePerlin = UnityEngine.Random.Range(0f, 1f) < perlin.chancePerlin.SampleFloat(depth) * octavePerlinChanceMod.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f)) && depth < 9;
         perlinFloat.usePerlin = usePerlin;
         if (usePerlin)
         {
@@ -368,7 +372,7 @@ public class PerlinConstructor : ScriptableObject
     {
         // One roll and one nested profile cover both axes; perlinY supplies only the fixed value
         // for y.
-        bool usePerlin = UnityEngine.Random.Range(0f, 1f) < perlinX.chancePerlin.SampleFloat(depth) * octavePerlinChanceMod.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f));
+        bool usePerlin = UnityEngine.Random.Range(0f, 1f) < perlinX.chancePerlin.SampleFloat(depth) * octavePerlinChanceMod.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f)) && depth < 9;
         perlinVector.usePerlin = usePerlin;
         if (usePerlin)
         {

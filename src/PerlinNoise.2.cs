@@ -337,12 +337,13 @@ public class PerlinProfile
     {
         Vector2 currentSampledRange = GetSampledRange();
 
-        altValueOffset = minValue - currentSampledRange.x;
-
         if (Mathf.Abs(currentSampledRange.y - currentSampledRange.x) > 0f)
         {
-            altScale = Mathf.Abs(maxValue - minValue) / Mathf.Abs(currentSampledRange.y - currentSampledRange.x);
+            altScale *= Mathf.Abs(maxValue - minValue) / Mathf.Abs(currentSampledRange.y - currentSampledRange.x);
         }
+
+        // The offset is measured after the new scale, since the scale applies first.
+        altValueOffset += minValue - GetSampledRange().x;
 
         Debug.Log("Modifying Range... From " + currentSampledRange + ", we wanted (" + minValue + ", " + maxValue + "), altOff " + altValueOffset + " altScale " + altScale + " and new range; " + GetSampledRange());
     }

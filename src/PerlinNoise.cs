@@ -33,9 +33,8 @@ public static class PerlinNoise
         float result = 0;
         float prevResult = 0;
 
-        // Base offset is read at the raw point here, but SampleOctaves reads it at the seeded
-        // point, so the two do not match exactly.
-        Vector2 baseV = perlin.sampleOffset.GetValue(x, y);
+        // Base offset is read at the seeded point, as in SampleOctaves.
+        Vector2 baseV = perlin.sampleOffset.GetValue(x + seed.x, y + seed.y);
         float hashX = x + seed.x;
         float hashY = y + seed.y;
         float actualX = x + baseV.x;

@@ -16,21 +16,21 @@ public class SettingsManager : MonoBehaviour
         // would be clamped. With four entries the slider runs 0 to 3.
         renderDistanceSlider.maxValue = renderDistances.Length - 1;
 
-        // If there was a setting stored, use it!
+        // If there was a setting stored, use it! Else the slider takes the default.
         if (PlayerPrefs.HasKey("Music")) musicSlider.value = PlayerPrefs.GetInt("Music");
-        else PlayerPrefs.SetInt("Music", defaultMusic);
+        else musicSlider.value = defaultMusic;
         if (PlayerPrefs.HasKey("Sound")) soundSlider.value = PlayerPrefs.GetInt("Sound");
-        else PlayerPrefs.SetInt("Sound", defaultSound);
+        else soundSlider.value = defaultSound;
         if (PlayerPrefs.HasKey("Render Distance")) renderDistanceSlider.value = PlayerPrefs.GetInt("Render Distance");
-        else PlayerPrefs.SetInt("Render Distance", defaultRenderDistanceIndex);
+        else renderDistanceSlider.value = defaultRenderDistanceIndex;
         if (PlayerPrefs.HasKey("Render Quality")) renderQualitySlider.value = PlayerPrefs.GetInt("Render Quality");
-        else PlayerPrefs.SetInt("Render Quality", defaultRenderQuality);
+        else renderQualitySlider.value = defaultRenderQuality;
         if (PlayerPrefs.HasKey("Sensitivity")) sensitivitySlider.value = PlayerPrefs.GetInt("Sensitivity");
-        else PlayerPrefs.SetInt("Sensitivity", defaultSensitivity);
+        else sensitivitySlider.value = defaultSensitivity;
         if (PlayerPrefs.HasKey("Invert Y")) invertYSlider.value = PlayerPrefs.GetInt("Invert Y");
-        else PlayerPrefs.SetInt("Invert Y", defaultInvertY);
+        else invertYSlider.value = defaultInvertY;
         if (PlayerPrefs.HasKey("Mouse Acceleration")) mouseAccelerationSlider.value = PlayerPrefs.GetInt("Mouse Acceleration");
-        else PlayerPrefs.SetInt("Mouse Acceleration", defaultMouseAcceleration);
+        else mouseAccelerationSlider.value = defaultMouseAcceleration;
 
         // Writes every slider value back to PlayerPrefs and applies it to the live managers.
         UpdateAll();
@@ -52,7 +52,8 @@ public class SettingsManager : MonoBehaviour
             }
         }
 
-        if(Input.GetKeyDown(KeyCode.P))
+        // Clearing every stored setting is an editor shortcut only.
+        if(Application.isEditor && Input.GetKeyDown(KeyCode.P))
             PlayerPrefs.DeleteAll();
     }
 

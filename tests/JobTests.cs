@@ -130,6 +130,8 @@ public class JobTests
         Assert.True(Program.Slide("Render Distance", 0));
         Assert.True(Program.Slide("Render Quality", 1));
         Assert.True(Program.Slide("Sensitivity", 20));
+        // P clears the stored settings in the editor only.
+        h.Tap(KeyCode.P);
         Assert.Equal(50, PlayerPrefs.GetInt("Music"));
         Assert.Equal(0, PlayerPrefs.GetInt("Render Distance"));
         Assert.Equal(-8, Mixer("Music Volume"), 3);
@@ -332,6 +334,14 @@ public class JobTests
         Assert.True(Program.Click("Rate Good"));
         h.Frames(1);
         Assert.Equal(2, ui.lastRating);
+        // Pointing at an answer shows the question's text; leaving it hides the text.
+        FeedbackButton first = ui.feedbackButtons[0];
+        first.mouseOvers[1].OnPointerEnter(null);
+        h.Frames(1);
+        Assert.True(first.animator.GetBool("Show Text"));
+        first.mouseOvers[1].OnPointerExit(null);
+        h.Frames(1);
+        Assert.False(first.animator.GetBool("Show Text"));
         for (int i = 0; i < 3; i++)
         {
             ParameterSet p = ui.parameters[i];
@@ -504,6 +514,9 @@ public class JobTests
         AudioSource music = audio.musicController.source;
         h.Frames(1);
         Assert.True(audio.playing && music.isPlaying);
+        // Each set of a sound's block plays once, on the first idle effect controller.
+        audio.PlayAudioBlock(new AudioBlock { audioSets = Scenes.assets.soundEffects[0].audioSets }, 1, 1);
+        Assert.Equal(new[] { "Step Grass", "Step Stone", "" }, audio.sfxControllers.Select(c => c.IsPlaying() ? c.source.clip.name[..10] : ""));
         var tracks = new List<AudioClip> { music.clip };
         h.Seconds(3);
         Assert.Equal(600, Mixer("Lowpass"), 0);
@@ -593,6 +606,16 @@ public class JobTests
         Assert.All(water.normals, n => Assert.True(n.y > 0.99f));
         Mesh dome = Harness.Named("Sky Dome").GetComponent<MeshFilter>().mesh;
         Assert.Equal(new[] { 1, 0, 2, 3, 2, 0 }, dome.triangles);
+        var parts = new GameObject("Parts");
+        parts.SetActive(false);
+        MeshFilter partsFilter = parts.AddComponent<MeshFilter>();
+        partsFilter.mesh.SetVertices(new[] { Vector3.zero, Vector3.right, Vector3.forward, Vector3.one });
+        partsFilter.mesh.SetTriangles(new[] { 0, 1, 2 }, 0);
+        partsFilter.mesh.SetTriangles(new[] { 1, 3, 2 }, 1);
+        parts.AddComponent<FlipFaces>().filter = partsFilter;
+        parts.SetActive(true);
+        Assert.Equal(new[] { 1, 0, 2 }, partsFilter.mesh.GetTriangles(0));
+        Assert.Equal(new[] { 3, 1, 2 }, partsFilter.mesh.GetTriangles(1));
 
         // OpacityGroup with MaterialControl: the AI's parts fade together; at 0 its animators stop.
         GameObject ai = DialogueManager.instance.mainAI;
@@ -606,6 +629,13 @@ public class JobTests
         group.SetOpacity(0);
         Assert.False(ai.GetComponent<Animator>().enabled);
         group.SetOpacity(1);
+        Assert.True(ai.GetComponent<Animator>().enabled);
+        // Faded out, hidden and shown again, the animators start with the opacity.
+        group.SetOpacity(0);
+        ai.SetActive(false);
+        ai.SetActive(true);
+        group.opacity = 1;
+        h.Frames(1);
         Assert.True(ai.GetComponent<Animator>().enabled);
         Assert.Equal(1, glow.c.a);
 
@@ -642,7 +672,7 @@ public class JobTests
         // GlobalTransform: the target is placed relative to it.
         GlobalTransform.instance.transform.position = new Vector3(1, 2, 3);
         GlobalTransform.SetTargetPosition(new Vector3(5, 5, 5));
-        Near(new Vector3(4, 3, 2), GlobalTransform.instance.target.position);
+        Near(new Vector3(6, 7, 8), GlobalTransform.instance.target.position);
 
         // The LoadingBar line grows with the progress, its last point eased towards the next one.
         LoadingBar bar = LoadingBar.instance;
@@ -698,6 +728,12 @@ public class JobTests
         Assert.Equal(33 * 33, vertices.Length);
         Assert.All(vertices, v => Assert.True(float.IsFinite(v.y)));
         Assert.True(vertices.Select(v => v.y).Distinct().Count() > 10);
+        // An instant build of the next level leaves the streaming count as it was.
+        int operations = NoiseManager.instance.asyncOperations;
+        chunk.targetQuality = 0;
+        Assert.Equal(2, chunk.GenerateNextQuality(true));
+        Assert.Equal(operations, NoiseManager.instance.asyncOperations);
+        Assert.True(h.StepUntil(() => chunk.qualityLevels[0]?.mesh.meshFilter.mesh.vertexCount > 0, 300));
 
         // Benchmark logs the noise along a line: 1000 points, x from 0 in steps of 0.02.
         var bench = new GameObject("Benchmark");

@@ -234,11 +234,8 @@ public class DialogueSetRules : RuleTest
     {
         Saves();
         var set = new DialogueSet { mode = DialogueSetMode.ordered, dialogueOptions = new[] { Line("A"), Line("B") } };
-        SaveManager.SetLocalParameter("A", true);
-        Assert.Equal("B", set.PickDialogue().name);
-        SaveManager.SetLocalParameter("B", true);
-        Assert.Equal("A", set.PickDialogue().name);
-        Assert.False(SaveManager.GetLocalParameter("A") || SaveManager.GetLocalParameter("B"));
+        Assert.Equal(new[] { "A", "B", "A", "B" }, Enumerable.Range(0, 4).Select(_ => set.PickDialogue().name));
+        Assert.True(SaveManager.GetLocalParameter("A") && SaveManager.GetLocalParameter("B"));
     }
 }
 
@@ -297,14 +294,14 @@ public class CurveRules : RuleTest
         Assert.Equal(expected, curve.SampleCurve(evolve, 0.3f), 3);
     }
 
-    // Flat curves 5, 10, 20; the distribution noise is a constant position, multiplied by the curve count inside
-    // (0.25 → 0.75 of the way from 5 to 10).
+    // Flat curves 5, 10, 20; the distribution noise is a constant position, spread evenly over the gaps between curves
+    // (0.8 → 0.6 of the way from 10 to 20).
     [Theory]
     [InlineData(0, 0.5f, 0)]
     [InlineData(1, 0.5f, 5)]
     [InlineData(3, -2, 5)]
-    [InlineData(3, 2, 20)]
-    [InlineData(3, 0.25f, 8.75f)]
+    [InlineData(3, 1.5f, 20)]
+    [InlineData(3, 0.8f, 16)]
     public void MultiCurveTakesTheEndCurvesAtItsEndsAndBlendsBetween(int count, float position, float expected)
     {
         AnimationCurve[] curves = new[] { Flat(5), Flat(10), Flat(20) }.Take(count).ToArray();
@@ -354,6 +351,36 @@ public class NoiseRules : RuleTest
 
         c.octaveProcessors = "scale.value = ;";
         Assert.Contains("error CS", Assert.ThrowsAny<Exception>(() => c.CompileProcessors(true)).Message);
+    }
+
+    // A profile gets only the octaves that could be chosen; a field at depth 9, whose nested noise would pass the
+    // recursion cap, takes a fixed value.
+    [Fact]
+    public void GenerationKeepsToTheChosenOctavesAndStopsNestingAtTheCap()
+    {
+        PerlinConstructor c = GameAssets.Create().surface;
+        c.octaveCount = new EvolvingCurve(new[] { CFlat(3) }, CFlat(1));
+        PerlinProfile p = null;
+        RunToEnd(c.GenerateProfile(0, v => p = v));
+        Assert.Single(p.octaves);
+        Assert.Contains(h.Errors(), e => e.Contains("There isn't enough octaves!"));
+
+        var field = new PerlinFloat(0, 0, 0);
+        RunToEnd(c.GenerateField(field, new PerlinEvolution { chancePerlin = new EvolvingFloat(1, 0, 1, CFlat(1)), valueCurve = c.scale.valueCurve }, 9));
+        Assert.False(field.usePerlin);
+        Assert.Equal(1, field.value);
+    }
+
+    // ModifyRange scales the sampled range to the asked width, then moves its low end onto the asked minimum.
+    [Fact]
+    public void ModifyRangeMapsTheSampledRangeOntoTheAskedOne()
+    {
+        PerlinProfile p = null;
+        RunToEnd(GameAssets.Create().surface.GenerateProfile(0, v => p = v));
+        p.valueOffset = new PerlinFloat(0.3f, 0, 0);
+        p.ModifyRange(2, 6);
+        Assert.Equal(2, p.GetSampledRange().x, 3);
+        Assert.Equal(6, p.GetSampledRange().y, 3);
     }
 
     // The first octave adds 2, the second is blended by the mode; values[1] is what was blended in.
@@ -700,6 +727,26 @@ public class DialogueManagerRules : RuleTest
         Assert.Contains(dm.currentDialogue.name, followup ? new[] { "Intro 1", "Intro 2" } : new[] { "Intro Short" });
         Assert.Equal(sequence.Substring(7), dm.runningSequence);
         Assert.False(dm.forceIntroFollowup);
+    }
+
+    // A forced intro with nothing to say goes straight on to the depth's conversation.
+    [Fact]
+    public void ForcedIntroWithNoLineGoesOnToTheDepthConversation()
+    {
+        World(1, 1, 1);
+        DepthData d = UtilsManager.instance.depthData;
+        ConditionalDialogueSet intro = d.introNoFollowupDialogue;
+        bool force = d.forceIntro;
+        try
+        {
+            d.forceIntro = true;
+            d.introNoFollowupDialogue = Set(DialogueSetMode.ordered);
+            dm.currentDialogue = null;
+            dm.PlayDepthConversation();
+            Assert.Equal("First Again", dm.currentDialogue?.name);
+            Assert.Equal("", dm.runningSequence);
+        }
+        finally { d.introNoFollowupDialogue = intro; d.forceIntro = force; }
     }
 
     [Fact]

@@ -28,6 +28,8 @@ namespace UnityEngine
             }
         }
 
+        public int[] GetTriangles(int submesh) => (int[])submeshes[submesh].Clone();
+
         public int vertexCount => verts.Length;
         public int subMeshCount => submeshes.Count;
         public bool isReadable => true;

@@ -55,6 +55,8 @@ namespace UnityEngine
     {
         public static event Action quitting;
         public static bool isQuitting { get; private set; }
+        // The example host is a player, never the editor.
+        public static bool isEditor => false;
 
         /// <summary>
         /// Raises quitting and sets isQuitting; the host decides when to stop.
