@@ -379,8 +379,9 @@ public class NoiseRules : RuleTest
         RunToEnd(GameAssets.Create().surface.GenerateProfile(0, v => p = v));
         p.valueOffset = new PerlinFloat(0.3f, 0, 0);
         p.ModifyRange(2, 6);
-        Assert.Equal(2, p.GetSampledRange().x, 3);
-        Assert.Equal(6, p.GetSampledRange().y, 3);
+        Vector2 range = p.GetSampledRange();
+        Assert.Equal(2, range.x, 3);
+        Assert.Equal(6, range.y, 3);
     }
 
     // The first octave adds 2, the second is blended by the mode; values[1] is what was blended in.
