@@ -1,5 +1,3 @@
-using System.Numerics;
-
 /// <summary>
 /// Unity serializes enum fields by their integer value. Inserting or reordering members changes
 /// what saved assets and scenes load as.
