@@ -15,10 +15,10 @@ public class Benchmark : MonoBehaviour
         PerlinNoise.Reseed();
 
         // Samples x from 0 to 19.98 in steps of 0.02, with y fixed at 100.
-        Vector2[] ar = new Vector2[1000];
-        for(int i = 0; i < ar.Length; i++)
-            ar[i] = new Vector2(i / 50f, PerlinNoise.SampleFloat(noise, i / 50f, 100));
-        Debug.Log(Utils.Vector2ArrayToString(ar));
+        Vector2[] points = new Vector2[1000];
+        for(int i = 0; i < points.Length; i++)
+            points[i] = new Vector2(i / 50f, PerlinNoise.SampleFloat(noise, i / 50f, 100));
+        Debug.Log(Utils.Vector2ArrayToString(points));
     }
 
     // Update is called once per frame

@@ -397,9 +397,9 @@ public class Chunk : MonoBehaviour
 
                         if (strength > 0)
                         {
-                            var (ya, yb) = PerlinNoise.SampleOctaves(NoiseManager.instance.perfectProfiles[b], point.x * NoiseManager.instance.perfectProfiles[b].altFrequency, point.z * NoiseManager.instance.perfectProfiles[b].altFrequency);
+                            var (value, octaveArray) = PerlinNoise.SampleOctaves(NoiseManager.instance.perfectProfiles[b], point.x * NoiseManager.instance.perfectProfiles[b].altFrequency, point.z * NoiseManager.instance.perfectProfiles[b].altFrequency);
 
-                            yAdd += ya * Mathf.Clamp01(strength);
+                            yAdd += value * Mathf.Clamp01(strength);
 
                             Vector2 subRange = NoiseManager.instance.perfectProfiles[b].sampleRange;
 
@@ -409,7 +409,7 @@ public class Chunk : MonoBehaviour
                                 subRange = NoiseManager.instance.perfectProfiles[b].sampleRange;
                             }
 
-                            Color subCol = NoiseManager.instance.perfectColors[b].SampleColor(point.x, point.z, Utils.Remap(ya, subRange.x, subRange.y, 0, 1), yb, NoiseManager.instance.perfectProfiles[b]);
+                            Color subCol = NoiseManager.instance.perfectColors[b].SampleColor(point.x, point.z, Utils.Remap(value, subRange.x, subRange.y, 0, 1), octaveArray, NoiseManager.instance.perfectProfiles[b]);
                             blendedColor = Color.Lerp(blendedColor, subCol, Mathf.Clamp01(strength) *.5f);
                         }
 

@@ -288,14 +288,14 @@ public class ColorConstructor : ScriptableObject
     /// </summary>
     public Gradient GetSimilarGradient(Gradient gradient, float variance, float gradientPosition)
     {
-        Gradient gradient1 = new Gradient();
+        Gradient similarGradient = new Gradient();
         
         float gradientVariation = gradientWidthFrequency.Evaluate(UnityEngine.Random.Range(0f, 1f));
         // Gradient keys are limited to 8 by Unity, and a gradient needs at least one key, so the
         // curve should yield values from 1 to 8.
         int keyCount = Mathf.RoundToInt(keyCountFrequency.Evaluate(UnityEngine.Random.Range(0f, 1f)));
 
-        UnityEngine.GradientColorKey[] colorKeys = new GradientColorKey[keyCount];
+        GradientColorKey[] colorKeys = new GradientColorKey[keyCount];
 
         for (int i = 0; i < keyCount; i++)
         {
@@ -315,7 +315,7 @@ public class ColorConstructor : ScriptableObject
             colorKeys[i] = new GradientColorKey(GetSimilarColor(gradient.Evaluate(time), variance), time);
         }
         
-        gradient1.colorKeys = colorKeys;
+        similarGradient.colorKeys = colorKeys;
         
         GradientAlphaKey[] alphaKeys = new GradientAlphaKey[2];
         for (int i = 0; i < alphaKeys.Length; i++)
@@ -324,9 +324,9 @@ public class ColorConstructor : ScriptableObject
             alphaKeys[i] = new GradientAlphaKey(1f, i);
         }
 
-        gradient1.alphaKeys = alphaKeys;
+        similarGradient.alphaKeys = alphaKeys;
         
-        return gradient1;
+        return similarGradient;
     }
 
     public Color GetSimilarColor(Color c, float variance)

@@ -42,7 +42,7 @@ public class CurveConstructor : ScriptableObject
     public AnimationCurve GenerateCurve(int depth)
     {
         int functionCount = Mathf.RoundToInt(sampleCountFrequency.Evaluate(UnityEngine.Random.Range(0f, 1f)));
-        int curveCount = Mathf.RoundToInt(pointCountFrequency.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f)));
+        int pointCount = Mathf.RoundToInt(pointCountFrequency.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f)));
         List<AnimationCurve> curvesCache = new List<AnimationCurve>();
 
         for (int i = 0; i < curves.Length; i++)
@@ -61,9 +61,9 @@ public class CurveConstructor : ScriptableObject
             curvesCache.RemoveAt(randomPull);
         }
 
-        Vector2[] points = new Vector2[curveCount];
+        Vector2[] points = new Vector2[pointCount];
 
-        for (int i = 0; i < curveCount; i++)
+        for (int i = 0; i < pointCount; i++)
         {
             // The y values start at 0 from array initialisation and sum the chosen base curves at
             // x.

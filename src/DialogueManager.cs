@@ -513,15 +513,15 @@ public class DialogueManager : MonoBehaviour
     public void SetIdle() {
         textPlayer.ShowText("");
         if (SaveManager.instance.usingSeed) {
-            aiController.PlayAnimation(21, false);
+            aiController.PlayAnimation((int)EmotionState.botIdle - 1, false);
         } else if (forceDouble || (UtilsManager.instance.depth >= doubleThreshold && (SaveManager.GetGlobalParameter("botfound") || UtilsManager.instance.depth != doubleThreshold))) {
             usingDouble = true;
             // There shall be two AIs. 
             secondaryAI.SetActive(true);
             camera1.eulerAngles = new Vector3(0, 15, 0);
             camera2.eulerAngles = new Vector3(0, -15, 0);
-            aiController.PlayAnimation(12, false);
-            secondaryAiController.PlayAnimation(21, false);
+            aiController.PlayAnimation((int)EmotionState.idle - 1, false);
+            secondaryAiController.PlayAnimation((int)EmotionState.botIdle - 1, false);
 
             // Both cameras start at the -10 "away" position, so neither speaker is focused until a
             // line sets its target.
@@ -530,7 +530,7 @@ public class DialogueManager : MonoBehaviour
             target1 = -10f;
             target2 = -10f;
         } else {
-            aiController.PlayAnimation(12, false);
+            aiController.PlayAnimation((int)EmotionState.idle - 1, false);
         }
     }
 

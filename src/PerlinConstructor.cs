@@ -350,43 +350,43 @@ public class PerlinConstructor : ScriptableObject
         }
     }
 
-    public IEnumerator GenerateField(PerlinFloat perlinFloat, PerlinEvolution perlin, int depth)
+    public IEnumerator GenerateField(PerlinFloat perlinFloat, PerlinEvolution evolution, int depth)
     {
         // The chance of using nested noise is the field's own chance times a per-asset modifier
         // sampled by depth.
-        bool usePerlin = UnityEngine.Random.Range(0f, 1f) < perlin.chancePerlin.SampleFloat(depth) * octavePerlinChanceMod.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f)) && depth < 9;
+        bool usePerlin = UnityEngine.Random.Range(0f, 1f) < evolution.chancePerlin.SampleFloat(depth) * octavePerlinChanceMod.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f)) && depth < 9;
         perlinFloat.usePerlin = usePerlin;
         if (usePerlin)
         {
             PerlinProfile profile = null;
             // Yields the nested enumerator; the profile is only assigned if the caller runs that
             // enumerator to completion before reading it.
-            yield return GenerateProfile(depth + 1, value => { profile = value; }, perlin.scaleMod.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f)));
+            yield return GenerateProfile(depth + 1, value => { profile = value; }, evolution.scaleMod.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f)));
             perlinFloat.perlin = profile;
         }
         else
-            perlinFloat.value = perlin.valueCurve.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f));
+            perlinFloat.value = evolution.valueCurve.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f));
     }
 
-    public IEnumerator GenerateVector2(PerlinVector2 perlinVector, PerlinEvolution perlinX, PerlinEvolution perlinY, int depth)
+    public IEnumerator GenerateVector2(PerlinVector2 perlinVector, PerlinEvolution evolutionX, PerlinEvolution evolutionY, int depth)
     {
-        // One roll and one nested profile cover both axes; perlinY supplies only the fixed value
+        // One roll and one nested profile cover both axes; evolutionY supplies only the fixed value
         // for y.
-        bool usePerlin = UnityEngine.Random.Range(0f, 1f) < perlinX.chancePerlin.SampleFloat(depth) * octavePerlinChanceMod.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f)) && depth < 9;
+        bool usePerlin = UnityEngine.Random.Range(0f, 1f) < evolutionX.chancePerlin.SampleFloat(depth) * octavePerlinChanceMod.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f)) && depth < 9;
         perlinVector.usePerlin = usePerlin;
         if (usePerlin)
         {
             PerlinProfile profile = null;
-            yield return GenerateProfile(depth + 1, value => { profile = value; }, perlinX.scaleMod.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f)));
+            yield return GenerateProfile(depth + 1, value => { profile = value; }, evolutionX.scaleMod.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f)));
             perlinVector.perlin = profile;
         }
         else
-            perlinVector.value = new Vector2(perlinX.valueCurve.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f)), perlinY.valueCurve.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f)));
+            perlinVector.value = new Vector2(evolutionX.valueCurve.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f)), evolutionY.valueCurve.SampleCurve(depth, UnityEngine.Random.Range(0f, 1f)));
     }
 
     /// <summary>
-    /// Returns a copy without the given index; the caller must make sure at least one octave
-    /// exists.
+    /// Replaces the profile's octaves with a copy without the given index; the caller must make
+    /// sure at least one octave exists.
     /// </summary>
     public void RemoveOctave(PerlinProfile perlin, int octave)
     {

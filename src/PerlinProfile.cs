@@ -157,31 +157,29 @@ public class PerlinOctave
         SetApproximateCoverage(targetCoverage);
         float currentCoverage = GetCoverage();
 
+        float parameter = targetCoverage;
         float bestParameter = targetCoverage;
-
-        // Holds the best parameter so far, not a deviation.
-        float bestCoverageDeviation = targetCoverage;
         float deviation = targetCoverage - currentCoverage;
 
         for (int i = 0; i < 8; i++)
         {
             float deviationChange = targetCoverage - currentCoverage;
 
-            bestParameter += deviationChange / 2f;
-            SetApproximateCoverage(bestParameter);
+            parameter += deviationChange / 2f;
+            SetApproximateCoverage(parameter);
             currentCoverage = GetCoverage();
             deviationChange = targetCoverage - currentCoverage;
 
             if (currentCoverage > 0 && Mathf.Abs(deviationChange) < Mathf.Abs(deviation))
             {
                 deviation = deviationChange;
-                bestCoverageDeviation = bestParameter;
+                bestParameter = parameter;
             }
         }
 
-        if (bestCoverageDeviation != bestParameter)
+        if (bestParameter != parameter)
         {
-            SetApproximateCoverage(bestCoverageDeviation);
+            SetApproximateCoverage(bestParameter);
         }
     }
 
@@ -248,13 +246,13 @@ public class PerlinOctave
                         break;
                 }
 
-                float octave = sampleFunc(x * freqVal + offset.x + PerlinNoise.seed.x * sampleFrequency, y * freqVal + offset.y + PerlinNoise.seed.y * sampleFrequency);
+                float sample = sampleFunc(x * freqVal + offset.x + PerlinNoise.seed.x * sampleFrequency, y * freqVal + offset.y + PerlinNoise.seed.y * sampleFrequency);
                 if (useTransformation)
                 {
-                    octave = valueTransformation.Evaluate(coords.x, coords.y, octave);
+                    sample = valueTransformation.Evaluate(coords.x, coords.y, sample);
                 }
                 // Strength fades between the neutral value and the scaled octave.
-                outputValue = Mathf.Lerp(blendModDefault, octave * scaleVal + plusVal, val);
+                outputValue = Mathf.Lerp(blendModDefault, sample * scaleVal + plusVal, val);
             }
             else
             {

@@ -36,7 +36,7 @@ public class PlaneGenerator : MonoBehaviour
             }
         }
 
-        int[] indeces = new int [dimension.x * dimension.y* 6];
+        int[] indices = new int [dimension.x * dimension.y* 6];
 
         int index = 0;
         for (int i = 0; i < dimension.y -1; i++)
@@ -45,19 +45,19 @@ public class PlaneGenerator : MonoBehaviour
             {
                 // Each cell is split into two triangles. Their winding is clockwise seen from
                 // above, so the faces point up along +y.
-                indeces[index] = dimension.x * i + j;
-                indeces[index+1] = dimension.x * (i+1) + j;
-                indeces[index + 2] = dimension.x * (i + 1) + 1 + j;
-                indeces[index+3] = dimension.x * (i + 1) + 1 + j;
-                indeces[index + 4] = dimension.x * i + 1 + j;
-                indeces[index + 5] = dimension.x * i + j ;
+                indices[index] = dimension.x * i + j;
+                indices[index+1] = dimension.x * (i+1) + j;
+                indices[index + 2] = dimension.x * (i + 1) + 1 + j;
+                indices[index+3] = dimension.x * (i + 1) + 1 + j;
+                indices[index + 4] = dimension.x * i + 1 + j;
+                indices[index + 5] = dimension.x * i + j ;
                 index += 6;
             }
         }
 
         mesh.SetVertices(vertices);
         mesh.SetUVs(0, uvs);
-        mesh.SetTriangles(indeces, 0);
+        mesh.SetTriangles(indices, 0);
         // Normals can only be computed after the vertices and triangles are set.
         mesh.RecalculateNormals();
 

@@ -92,18 +92,18 @@ public class SaveSlot : MonoBehaviour
         // colour falls back to white.
         if (ES3.KeyExists("Slot" + saveSlot))
         {
-            SaveState ss = ES3.Load<SaveState>("Slot" + saveSlot);
-            textMesh.SetText("<size=22>Save " + (saveSlot + 1) + "   " + ss.hoursPlayed + ":" + ss.minutesPlayed.ToString("D2"));
-            Debug.Log(ss.favColor);
-            if (ss.favColor.Equals("red")) textMesh.color = colors[0];
-            else if (ss.favColor.Equals("yellow")) textMesh.color = colors[1];
-            else if (ss.favColor.Equals("green")) textMesh.color = colors[2];
-            else if (ss.favColor.Equals("cyan")) textMesh.color = colors[3];
-            else if (ss.favColor.Equals("blue")) textMesh.color = colors[4];
-            else if (ss.favColor.Equals("purple")) textMesh.color = colors[5];
-            else if (ss.favColor.Equals("pink")) textMesh.color = colors[6];
-            else if (ss.favColor.Equals("orange")) textMesh.color = colors[7];
-            else if (ss.favColor.Equals("peach")) textMesh.color = colors[8];
+            SaveState state = ES3.Load<SaveState>("Slot" + saveSlot);
+            textMesh.SetText("<size=22>Save " + (saveSlot + 1) + "   " + state.hoursPlayed + ":" + state.minutesPlayed.ToString("D2"));
+            Debug.Log(state.favColor);
+            if (state.favColor.Equals("red")) textMesh.color = colors[0];
+            else if (state.favColor.Equals("yellow")) textMesh.color = colors[1];
+            else if (state.favColor.Equals("green")) textMesh.color = colors[2];
+            else if (state.favColor.Equals("cyan")) textMesh.color = colors[3];
+            else if (state.favColor.Equals("blue")) textMesh.color = colors[4];
+            else if (state.favColor.Equals("purple")) textMesh.color = colors[5];
+            else if (state.favColor.Equals("pink")) textMesh.color = colors[6];
+            else if (state.favColor.Equals("orange")) textMesh.color = colors[7];
+            else if (state.favColor.Equals("peach")) textMesh.color = colors[8];
             else textMesh.color = Color.white;
         }
         else textMesh.SetText("<size=18><i>EMPTY");
