@@ -5,7 +5,6 @@ using System.Diagnostics;
 using UnityEngine;
 using CielaSpike;
 using PathologicalGames;
-using Random = UnityEngine.Random;
 
 /// <summary>
 /// Clicking any child mesh in the editor selects the chunk itself.
@@ -230,7 +229,7 @@ public class Chunk : MonoBehaviour
 
     public bool HasQuality(int level)
     {
-        return qualityLevels[level] != null && qualityLevels[level] != null;
+        return qualityLevels[level] != null;
     }
 
     /// <summary>
@@ -278,7 +277,7 @@ public class Chunk : MonoBehaviour
             // Reuses the level's mesh object if one exists; otherwise a pooled one is spawned
             // under this chunk.
             Transform tform = PoolManager.Pools["Pool"].Spawn("Mesh", transform);
-            tform.transform.position = GlobalTransform.TransformPoint(Vector3.zero);
+            tform.position = GlobalTransform.TransformPoint(Vector3.zero);
 
             targetMesh = tform.GetComponent<ChunkMesh>();
         }
@@ -601,8 +600,8 @@ public class Chunk : MonoBehaviour
     }
 
     /// <summary>
-    /// Rounds half away from zero. For example -1.5 gives -2, where Mathf.RoundToInt gives -2 and
-    /// for 2.5 gives 2.
+    /// Rounds half away from zero. For example 2.5 gives 3, where Mathf.RoundToInt gives 2, and
+    /// -1.5 gives -2.
     /// </summary>
     public int RoundToInt(float x)
     {

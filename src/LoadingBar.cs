@@ -61,7 +61,6 @@ public class LoadingBar : MonoBehaviour
             lastLoadState = LoadState.generating;
 
             float completion = NoiseManager.instance.GetLoadCompletion();
-            DialogueManager.instance.GetDialogueLength();
             // Generation counts as complete at targetProgress of the real completion. With 0.7, a
             // completion of 0.35 shows as half full.
             progress = completion / targetProgress;
@@ -136,7 +135,7 @@ public class LoadingBar : MonoBehaviour
         Vector2[] finalPoints = new Vector2[quality];
         for (int i = 0; i < quality; i++)
         {
-            finalPoints[i] = (Vector2)transform.position + Vector2.left * horizSize / 2 + Vector2.right * (float)i / (quality - 1) * horizSize + Vector2.up * Utils.Remap(wholeHeights[i], min, max, -height / 2, height / 2);
+            finalPoints[i] = (Vector2)transform.position + Vector2.left * horizSize / 2 + Vector2.right * i / (quality - 1) * horizSize + Vector2.up * Utils.Remap(wholeHeights[i], min, max, -height / 2, height / 2);
         }
 
         positions = finalPoints;

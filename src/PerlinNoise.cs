@@ -1,8 +1,5 @@
 using System;
-using System.Diagnostics;
-using TMPro;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 
 public static class PerlinNoise
@@ -376,9 +373,9 @@ public static class PerlinNoise
     {
         Random.InitState(newSeed);
         // Seeds are kept in 1000 to 2000, well away from the origin.
-        seed = (Vector3)new Vector3(Random.Range(1000f, 2000f), Random.Range(1000f, 2000f));
-        subseed = (Vector3)new Vector3(Random.Range(1000f, 2000f), Random.Range(1000f, 2000f));
-        vectorSeed = (Vector3)new Vector3(Random.Range(1000f, 2000f), Random.Range(1000f, 2000f));
+        seed = new Vector2(Random.Range(1000f, 2000f), Random.Range(1000f, 2000f));
+        subseed = new Vector2(Random.Range(1000f, 2000f), Random.Range(1000f, 2000f));
+        vectorSeed = new Vector2(Random.Range(1000f, 2000f), Random.Range(1000f, 2000f));
         triangleSeed = new float[8];
         inverseTriangleSeed = new float[triangleSeed.Length];
 

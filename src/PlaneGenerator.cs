@@ -29,7 +29,7 @@ public class PlaneGenerator : MonoBehaviour
             {
                 // The vertex index is row-major: column j plus row i times the row length. The
                 // triangle loop relies on this layout.
-                vertices[j + dimension.x * i] = Vector3.right * ((float)j * width / (dimension.x-1) - width/2) + Vector3.forward * ((float)i * height / (dimension.y-1) - height/2);
+                vertices[j + dimension.x * i] = Vector3.right * (j * width / (dimension.x-1) - width/2) + Vector3.forward * (i * height / (dimension.y-1) - height/2);
                 // Both UV axes are flipped, so the first vertex gets (1,1) and the last gets
                 // (0,0).
                 uvs.Add(new Vector2(1-(float)j / (dimension.x-1), 1-(float)i / (dimension.y-1)));

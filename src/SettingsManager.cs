@@ -39,7 +39,6 @@ public class SettingsManager : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Remove slider focus
         GameObject currentlySelected = UtilsManager.instance.eventSystem.currentSelectedGameObject;
         // Drop UI focus from a settings slider once it is selected, so it does not keep reacting
         // to navigation input.

@@ -62,7 +62,7 @@ public class Transition : MonoBehaviour
                 // Steps use unscaled time and are capped at 0.1 per frame, so a slow frame cannot
                 // jump the fade. The full fade takes about one second.
                 time = Mathf.MoveTowards(time, 1, Mathf.Min(Time.unscaledDeltaTime, 0.1f));
-                group.SetOpacity(time / 1);
+                group.SetOpacity(time);
                 yield return null;
             }
 
@@ -129,7 +129,7 @@ public class Transition : MonoBehaviour
             while(time > 0)
             {
                 time = Mathf.MoveTowards(time, 0, Mathf.Min(Time.unscaledDeltaTime, 0.1f));
-                group.SetOpacity(time / 1);
+                group.SetOpacity(time);
                 yield return null;
             }
         }
@@ -161,7 +161,7 @@ public class Transition : MonoBehaviour
         while(time < 1)
         {
             time = Mathf.MoveTowards(time, 1, Mathf.Min(Time.unscaledDeltaTime, 0.1f));
-            group.SetOpacity(time / 1);
+            group.SetOpacity(time);
             yield return null;
         }
         group.SetOpacity(1);
@@ -180,7 +180,7 @@ public class Transition : MonoBehaviour
         while(time < 1)
         {
             time = Mathf.MoveTowards(time, 1, Mathf.Min(Time.unscaledDeltaTime, 0.1f));
-            group.SetOpacity(1 - (time / 1));
+            group.SetOpacity(1 - time);
             yield return null;
         }
 
