@@ -9,7 +9,7 @@ using Xunit;
 using Random = UnityEngine.Random;
 using static GameAssets;
 
-// The rules, branches and error paths the jobs rest on, one class per part of src/. Every test starts with a reset
+// The rules, branches and error paths the play tests rest on, one class per part of src/. Every test starts with a reset
 // engine and a fresh data folder (the Harness, with no scene until a test loads one).
 namespace RuleTests;
 
@@ -894,7 +894,7 @@ public class InterfaceRules : RuleTest
         Assert.Same(ui.parameters, ui.lastParameters);
     }
 
-    // At 0 the glitchiness labels read "More", as the job's test sees them.
+    // At 0 the glitchiness labels read "More", as the play test sees them.
     [Fact]
     public void AnswerLabelsComeFromTheSetExceptGlitchinessWhichFollowsItsValue()
     {

@@ -10,9 +10,9 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// One test for each job of PLAN.md "The jobs", played through the example's scenes as a player would.
+/// One test for each thing a player does, played through the example's scenes as a player would.
 /// </summary>
-public class JobTests
+public class PlayTests
 {
     static float Mixer(string name) => Scenes.assets.mixer.GetFloat(name, out float v) ? v : float.NaN;
 
@@ -25,7 +25,7 @@ public class JobTests
         .Single(m => m.GetCustomAttribute<ContextMenu>()?.menuItem == name).Invoke(target, null);
 
     [Fact]
-    public void Job01_MenuMusicFadesInAndSkyIsGenerated()
+    public void MenuMusicFadesInAndSkyIsGenerated()
     {
         using var h = new Harness("Menu");
         AudioSource music = MenuManager.instance.musicSource;
@@ -46,7 +46,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job02_NewGameTakesFirstEmptySlotOrOverwritesAConfirmedOne()
+    public void NewGameTakesFirstEmptySlotOrOverwritesAConfirmedOne()
     {
         using var h = new Harness("Menu");
         ES3.Save("Slot0", new SaveState { depth = 1 });
@@ -76,7 +76,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job03_LoadShowsSlotTimesInFavouriteColourOrEmptyAndLoadsOne()
+    public void LoadShowsSlotTimesInFavouriteColourOrEmptyAndLoadsOne()
     {
         using var h = new Harness("Menu");
         ES3.Save("Slot1", new SaveState { depth = 1, hoursPlayed = 2, minutesPlayed = 5, favColor = "blue" });
@@ -95,7 +95,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job04_SeedEntryValidatesThenStartsASeededWorld()
+    public void SeedEntryValidatesThenStartsASeededWorld()
     {
         using var h = new Harness("Menu");
         Assert.True(Program.Click("Enter Seed"));
@@ -121,7 +121,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job05_SettingsAreSavedRestoredAndApplied()
+    public void SettingsAreSavedRestoredAndApplied()
     {
         using var h = new Harness("Menu");
         Assert.True(Program.Click("Settings"));
@@ -157,7 +157,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job06_QuitFadesOutThenQuits()
+    public void QuitFadesOutThenQuits()
     {
         using var h = new Harness("Menu");
         int quits = 0;
@@ -180,7 +180,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job07_WorldLoadsThroughDesignGenerateReadyIntoTheWorld()
+    public void WorldLoadsThroughDesignGenerateReadyIntoTheWorld()
     {
         using var h = new Harness("World");
         LoadingBar bar = LoadingBar.instance;
@@ -222,7 +222,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job08_TerrainStreamsAroundTheMovingPlayer()
+    public void TerrainStreamsAroundTheMovingPlayer()
     {
         using var h = new Harness("World");
         Assert.True(h.EnterWorld());
@@ -262,7 +262,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job09_DialogueTypesSkipsAdvancesWithEventsOptionsAndJunctions()
+    public void DialogueTypesSkipsAdvancesWithEventsOptionsAndJunctions()
     {
         using var h = new Harness("World");
         DialogueManager d = DialogueManager.instance;
@@ -313,7 +313,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job10_PauseMenuRatingFeedbackAndNextWorld()
+    public void PauseMenuRatingFeedbackAndNextWorld()
     {
         using var h = new Harness("World");
         Assert.True(h.EnterWorld());
@@ -388,7 +388,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job11_SavingKeepsSlotPlayTimeColourAndParametersThenQuitsToMenu()
+    public void SavingKeepsSlotPlayTimeColourAndParametersThenQuitsToMenu()
     {
         using var h = new Harness("World");
         Assert.True(h.EnterWorld());
@@ -412,7 +412,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job12_SeedsInTheWorldShowCopyPasteAndRepeatTheWorld()
+    public void SeedsInTheWorldShowCopyPasteAndRepeatTheWorld()
     {
         using var h = new Harness(null);
         SaveManager.saveSlot = -1;
@@ -450,7 +450,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job13_PlayerMovesRunsJumpsLaunchesAndRespawns()
+    public void PlayerMovesRunsJumpsLaunchesAndRespawns()
     {
         using var h = new Harness("World");
         PlayerController p = PlayerController.instance;
@@ -507,7 +507,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job14_WorldAudioFollowsLoadingPauseAndPlaysMusicWithoutRepeats()
+    public void WorldAudioFollowsLoadingPauseAndPlaysMusicWithoutRepeats()
     {
         using var h = new Harness("World");
         AudioManager audio = AudioManager.instance;
@@ -551,7 +551,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job15_TutorialHintsStepByStep()
+    public void TutorialHintsStepByStep()
     {
         using var h = new Harness("World");
         Assert.True(h.EnterWorld());
@@ -588,7 +588,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job16_SceneHelpers()
+    public void SceneHelpers()
     {
         using var h = new Harness("World");
         h.Frames(2);
@@ -685,7 +685,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job17_EditorCommandsAndBenchmarkCurve()
+    public void EditorCommandsAndBenchmarkCurve()
     {
         using var h = new Harness("World");
         Assert.True(h.StepUntil(() => LoadingBar.instance.loadState == LoadState.generating, 300));
